@@ -1,0 +1,11 @@
+namespace ChefCommPlus.Device
+{
+	/// <summary> OvenMenuImportExport
+	/// </summary>
+	public class OvenMenuImportExport
+	{
+		public OvenMenuImportExport()
+		{
+		}
+	}
+}
