@@ -254,7 +254,7 @@ namespace ChefCommPlus.Device
             int firstRecipeInGroup = numGroups * MAX_RECIPES;
 
             List<String> groupDisplayNames = group.DisplayNames;
-            String groupName = PrintUtils.BuildDisplayNameString(groupDisplayNames);
+            String groupName = EncoderUtils.BuildDisplayNameString(groupDisplayNames, _revision);
             byte[] groupNameBytes = ByteUtils.setStringToAsciiBytesI5(groupName, 16, 32);
             // Names are placed by index times the encoded length, so every name must encode to the
             // same length.

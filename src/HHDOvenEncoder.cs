@@ -88,7 +88,7 @@ namespace ChefCommPlus.Device
         {
             
             var displayNames = menu.DisplayNames;
-            var cascadedMenuNames = PrintUtils.BuildDisplayNameString(displayNames);
+            var cascadedMenuNames = EncoderUtils.BuildDisplayNameString(displayNames, _revision);
             byte[] menuMB = ByteUtils.setStringToAsciiBytesI5(cascadedMenuNames, MENU_NAME_LENGTH, 0x20);
             menuMB.CopyTo(_menuNamesArray, numMenus * menuMB.Length);
 
@@ -106,7 +106,7 @@ namespace ChefCommPlus.Device
             int recCntLoc = (numMenus * MAX_GROUPS_PER_MENU + numGroups) * MAX_RECIPES_PER_GROUP;
 
             var displayNames = group.DisplayNames;
-            var cascadedGroupNames = PrintUtils.BuildDisplayNameString(displayNames);
+            var cascadedGroupNames = EncoderUtils.BuildDisplayNameString(displayNames, _revision);
             byte[] groupMB = ByteUtils.setStringToAsciiBytesI5(cascadedGroupNames, GROUP_NAME_LENGTH, 0x20);
             // The group name slot uses the same flat group index, so menu 1, group 2 lands at 12 x
             // 16 = 192.
@@ -122,7 +122,7 @@ namespace ChefCommPlus.Device
             {
                 byte[] recipeMB = processRecipe(item);        
                 var recipeDisplayNames = item.DisplayNames;
-                var cascadedRecipeNames = PrintUtils.BuildDisplayNameString(recipeDisplayNames);
+                var cascadedRecipeNames = EncoderUtils.BuildDisplayNameString(recipeDisplayNames, _revision);
                 byte[] recipeNameMB = ByteUtils.setStringToAsciiBytesI5(cascadedRecipeNames, GROUP_NAME_LENGTH, 0x20);
                 int recCnt = localOffset + recCntLoc;
                 recipeMB.CopyTo(_recipesArray, recCnt * recipeMB.Length);

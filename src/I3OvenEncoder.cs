@@ -223,7 +223,7 @@ namespace ChefCommPlus.Device
         {
             
             List<String> names = topGroup.DisplayNames;
-            string groupDisplayName = PrintUtils.BuildDisplayNameString(names);
+            string groupDisplayName = EncoderUtils.BuildDisplayNameString(names, _revision);
             byte[] nameBytes = ByteUtils.setStringToAsciiBytesI5(groupDisplayName, GROUP_NAME_LENGTH, 0x20);
             // Each top group name occupies 16 bytes, so 4 top groups fill the 64 bytes at 20640.
             nameBytes.CopyTo(_topGroupNamesArray, numTopGroups * nameBytes.Length);
@@ -253,7 +253,7 @@ namespace ChefCommPlus.Device
 
             int groupNum = numTopGroups * MAX_GROUPS + numGroups;
             List<String> names = group.DisplayNames;
-            string groupDisplayName = PrintUtils.BuildDisplayNameString(names);       
+            string groupDisplayName = EncoderUtils.BuildDisplayNameString(names, _revision);       
             byte[] nameBytes = ByteUtils.setStringToAsciiBytesI5(groupDisplayName, GROUP_NAME_LENGTH, 0x20);
             // The name array is indexed by the global group number, so names of different top
             // groups do not overlap.
@@ -267,7 +267,7 @@ namespace ChefCommPlus.Device
             {
                 byte[] recipeBytes = processRecipe(recipe);
                 names = recipe.DisplayNames;
-                groupDisplayName = PrintUtils.BuildDisplayNameString(names);
+                groupDisplayName = EncoderUtils.BuildDisplayNameString(names, _revision);
                 byte[] recipeNameBytes = ByteUtils.setStringToAsciiBytesI5(groupDisplayName, GROUP_NAME_LENGTH, 0x20);
 
                 int myRecipeNum = numRecipes + recipeOffset;

@@ -31,15 +31,15 @@ namespace ChefCommPlus.Device
             {
                 _ovenType = OvenType.I5;
                 _recipesOffset = 0;
-                g_recipeNamesOffset = 20480;
-                g_groupsNamesOffset = 28672;
+                _recipeNamesOffset = 20480;
+                _groupNamesOffset = 28672;
             }
             else
             {                
                 _ovenType = OvenType.I3;
                 _recipesOffset = 0;
-                g_recipeNamesOffset = 6864;
-                g_groupsNamesOffset = 10240;
+                _recipeNamesOffset = 6864;
+                _groupNamesOffset = 10240;
                 OVEN_SET_POINT_OFFSET = 16272;
                 CHECKSUM_OFFSET = 16382;
             }
@@ -101,8 +101,8 @@ namespace ChefCommPlus.Device
                 else
                     menu.CookTemp = _revision.NearestCookTemperatureEntry(Temperature.InFahrenheit(cookTemp));
 
-                groupArray = DecoderUtils.getNamesArray(50, this._ovenType, g_groupsNamesOffset, this._smartCardArray);
-                recipeArray = DecoderUtils.getNamesArray(500, this._ovenType, g_recipeNamesOffset, this._smartCardArray);
+                groupArray = DecoderUtils.getNamesArray(50, this._ovenType, _groupNamesOffset, this._smartCardArray);
+                recipeArray = DecoderUtils.getNamesArray(500, this._ovenType, _recipeNamesOffset, this._smartCardArray);
             }
             else
             {
@@ -119,8 +119,8 @@ namespace ChefCommPlus.Device
                 }
 
                 // 20 groups and 200 names match the I3 encoder's Legacy layout.
-                groupArray = DecoderUtils.getNamesArray(20, this._ovenType, g_groupsNamesOffset, this._smartCardArray);
-                recipeArray = DecoderUtils.getNamesArray(200, this._ovenType, g_recipeNamesOffset, this._smartCardArray);
+                groupArray = DecoderUtils.getNamesArray(20, this._ovenType, _groupNamesOffset, this._smartCardArray);
+                recipeArray = DecoderUtils.getNamesArray(200, this._ovenType, _recipeNamesOffset, this._smartCardArray);
             }
 
             grpCnt = 0;

@@ -75,7 +75,7 @@ namespace ChefCommPlus.Device
 			// no matter how many recipes earlier groups hold.
 			int recipeStart = (numGroups * 10);
             List<string> groupDisplayNames = group.DisplayNames;
-            string groupDisplayString = PrintUtils.BuildDisplayNameString(groupDisplayNames);
+            string groupDisplayString = EncoderUtils.BuildDisplayNameString(groupDisplayNames, _revision);
             byte[] groupNameBytes = ByteUtils.setStringToAsciiBytesI5(groupDisplayString, 16, 32);
             // Slot width is the length of the encoded name, so group n starts at n times that
             // length.
@@ -88,7 +88,7 @@ namespace ChefCommPlus.Device
                 byte[] recipeArray = processRecipe(recipe);
 
                 List<string> recipeDisplayNames = recipe.DisplayNames;
-                string recipeDisplayString = PrintUtils.BuildDisplayNameString(recipeDisplayNames);
+                string recipeDisplayString = EncoderUtils.BuildDisplayNameString(recipeDisplayNames, _revision);
                 byte[] recipeNameBytes = ByteUtils.setStringToAsciiBytesI5(recipeDisplayString, 16, 32);
 
                 int recipeNum = numRecipesInGroup + recipeStart;

@@ -93,6 +93,7 @@ namespace ChefCommPlus.Device
             {
                 transport = new OvenConnectFileInterface(revision, false);
                 ((OvenConnectFileInterface)transport).FileSpecification = ((OvenConnectTransfer)method).FileSpecification;
+                ((OvenConnectFileInterface)transport).FileSpecifications = new List<FileInfo> { ((OvenConnectTransfer)method).FileSpecification };
                 ((OvenConnectFileInterface)transport).OverwriteIfExists = ((OvenConnectTransfer)method).OverwriteIfExists;
             }
             else if (method is OpenSaveFileTransfer)
@@ -111,6 +112,9 @@ namespace ChefCommPlus.Device
                     case "NGO":
                     case "ECO":
                     case "ECO_ST_SBK":
+                    case "SOTA":
+                    case "ENCORE":
+                    case "BULLET":
                         // The true argument marks the oven-connect transport as created from an
                         // open/save file rather than from an oven-connect transfer, which passes
                         // false.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using ChefCommPlus.Memento;
-using ChefCommPlus.Device.Smartcard;
 using ChefCommPlus.Measures;
 using ChefCommPlus.Utilities;
 using ChefCommPlus.BusinessObjects;
@@ -214,7 +213,7 @@ namespace ChefCommPlus.Device
             }else{
                 displayNames = group.DisplayNames;
             }
-            string displayNameString = PrintUtils.BuildDisplayNameString(displayNames);
+            string displayNameString = EncoderUtils.BuildDisplayNameString(displayNames, _revision);
 
             byte[] groupNamesArrayTmpBuf = ByteUtils.setStringToAsciiBytesI5(displayNameString, 16, 32);
             // For SOTA revisions only the first group gets the fixed "GROUP" name, and the other

@@ -1,10 +1,6 @@
 using System;
 using ChefCommPlus.Memento;
-using ChefCommPlus.Device.Smartcard;
 using ChefCommPlus.BusinessObjects;
-using ChefCommPlus.Device.Port;
-using ChefCommPlus.Device.PortResults;
-using ChefCommPlus.Device.Utilities;
 using ChefCommPlus.Measures;
 
 namespace ChefCommPlus.Device
@@ -16,6 +12,8 @@ namespace ChefCommPlus.Device
     {
         private static int MAX_RECIPES = 8;
         private static int MAX_DNK_RECIPES = 16;
+        // Where the group names start: 0x800, or 0x1000 on the double-deck layout.
+        private int _groupsOffset;
         private int _IRSetPointOffset;
         private int _idleIRTempOffset;
 

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+
+namespace ChefCommPlus.Memento
+{
+    /// <summary>
+    /// One node of a menu: a menu, group or quantity level holds Items; a recipe slot holds a
+    /// Recipe.
+    /// </summary>
+    public class ItemMemento
+    {
+        private List<string> _displayNames = new List<string>();
+        private List<ItemMemento> _items = new List<ItemMemento>();
+
+        public string Name { get; set; }
+
+        /// <summary>
+        /// The rows of the name as the oven shows them.
+        /// </summary>
+        public List<string> DisplayNames
+        {
+            get { return _displayNames; }
+            set { _displayNames = value; }
+        }
+
+        public List<ItemMemento> Items
+        {
+            get { return _items; }
+        }
+
+        public ItemMemento NewItem()
+        {
+            ItemMemento item = new ItemMemento();
+            _items.Add(item);
+            return item;
+        }
+
+        public RecipeMemento Recipe { get; set; }
+
+        public RecipeMemento NewRecipe()
+        {
+            Recipe = new RecipeMemento();
+            return Recipe;
+        }
+
+        public string Icon { get; set; }
+    }
+}
