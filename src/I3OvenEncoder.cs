@@ -25,8 +25,8 @@ namespace ChefCommPlus.Device
         private static int GROUP_ICONS_AUDIO_SIZE = 512;
         private static int MAX_RECIPES_PER_GROUP = 10;
         private static int MAX_RECIPES = 200;
-        private static int MAX_GROUPS = 20;
-        private static int MAX_TOP_GROUPS = 0;
+        private int MAX_GROUPS = 20;
+        private int MAX_TOP_GROUPS = 0;
 
         private int _groupIconsOffset = 0;
         private int _recipeNamesOffset = 6864;
@@ -163,7 +163,6 @@ namespace ChefCommPlus.Device
             }
             else
             {
-                // These statics stay changed after a PBLX build.
                 MAX_TOP_GROUPS = 4;
                 MAX_GROUPS = 10;
 
@@ -406,9 +405,10 @@ namespace ChefCommPlus.Device
         
         public override byte[] buildOvenConnectArray()
         {
-            // The oven-connect image is the 0x01-filled card image with the header in front.
-            byte[] ocArray = ByteUtils.populateBuffer(SMARTCARD_ARRAY_SIZE + OVENCONNECTHEADER_ARRAY_SIZE, 0x01);
+            // The oven-connect image is the 0x01-filled card image with the header in front. The
+            // card image is built first, since that sets the sizes for this menu.
             byte[] fileArray = buildSmartcardArray();
+            byte[] ocArray = ByteUtils.populateBuffer(SMARTCARD_ARRAY_SIZE + OVENCONNECTHEADER_ARRAY_SIZE, 0x01);
             // The header carries a two's-complement checksum of the whole card image, including
             // its CRC. The image must therefore be complete before the header is built.
             byte ovenConnectFileCheckSum = EncoderUtils.twosComplement(fileArray);

@@ -27,7 +27,7 @@ namespace ChefCommPlus.Device
         protected static int Icons = 2;
         protected static int EventMsgsIcons = 3;
 
-        protected static int OVENCONNECTHEADER_ARRAY_SIZE = 64;
+        protected int OVENCONNECTHEADER_ARRAY_SIZE = 64;
 
         protected byte[] _ovenConnectHeader;   // This is a 64 byte array = OVENCONNECTHEADER_ARRAY_SIZE
         protected OvenRevision _revision;

@@ -373,8 +373,8 @@ namespace ChefCommPlus.Device
         {
             SetupOffsetsArrays();
             
-            byte[] checkSumArray = new byte[CHECKSUM_OFFSET + OvenConnectCompatibleEncoder.OVENCONNECTHEADER_ARRAY_SIZE];
-            byte[] smartCardArray = ByteUtils.populateBuffer(SMARTCARD_ARRAY_SIZE+ OvenConnectCompatibleEncoder.OVENCONNECTHEADER_ARRAY_SIZE, 0x01);
+            byte[] checkSumArray = new byte[CHECKSUM_OFFSET + OVENCONNECTHEADER_ARRAY_SIZE];
+            byte[] smartCardArray = ByteUtils.populateBuffer(SMARTCARD_ARRAY_SIZE+ OVENCONNECTHEADER_ARRAY_SIZE, 0x01);
             // This full build comes first because its two's-complement sum goes into the header.
             // It also rebuilds the arrays, so processMenu has to run again after it.
             byte[] oldSmartcardArray = buildSmartcardArray();
@@ -398,9 +398,9 @@ namespace ChefCommPlus.Device
             }
             _groupNamesArray.CopyTo(smartCardArray, _groupNamesOffset + menuOffset);
             _ovenSetPointArraySOTA.CopyTo(smartCardArray, OVEN_SET_POINT_OFFSET + menuOffset);
-            Array.Copy(smartCardArray, checkSumArray, CHECKSUM_OFFSET + OvenConnectCompatibleEncoder.OVENCONNECTHEADER_ARRAY_SIZE);
+            Array.Copy(smartCardArray, checkSumArray, CHECKSUM_OFFSET + OVENCONNECTHEADER_ARRAY_SIZE);
             setCRC16CheckSum(ref checkSumArray);
-            _crc16ChecksumArray.CopyTo(smartCardArray, CHECKSUM_OFFSET + OvenConnectCompatibleEncoder.OVENCONNECTHEADER_ARRAY_SIZE);
+            _crc16ChecksumArray.CopyTo(smartCardArray, CHECKSUM_OFFSET + OVENCONNECTHEADER_ARRAY_SIZE);
 
             return smartCardArray;
         }

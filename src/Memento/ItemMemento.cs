@@ -10,6 +10,7 @@ namespace ChefCommPlus.Memento
     {
         private List<string> _displayNames = new List<string>();
         private List<ItemMemento> _items = new List<ItemMemento>();
+        private string _icon;
 
         public string Name { get; set; }
 
@@ -42,6 +43,14 @@ namespace ChefCommPlus.Memento
             return Recipe;
         }
 
-        public string Icon { get; set; }
+        /// <summary>
+        /// The item's icon path. A recipe item without one of its own has its recipe's, which is
+        /// where the decoders put it.
+        /// </summary>
+        public string Icon
+        {
+            get { return _icon ?? (Recipe != null ? Recipe.Icon : null); }
+            set { _icon = value; }
+        }
     }
 }
