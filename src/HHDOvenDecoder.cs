@@ -23,7 +23,7 @@ namespace ChefCommPlus.Device
         private int CHECKSUM_OFFSET = 0x7ffe;
 
         // Variable offsets
-        private int _menuNamesOffset = 0x5650;
+        private int _menuNamesOffset = 0x5660;
         private int _recipeLength = 10;
         private int NUM_EVENTS = 4;
         private int NUM_COOK_MODES = 2;

@@ -184,7 +184,7 @@ namespace ChefCommPlus.Device
             // Only the file name is kept, under an "icons/" prefix, so any folders in the source
             // path are dropped.
             string iconName = "icons/" + Path.GetFileName(iconPath);
-            byte[] iconsAsciiBytes = ByteUtils.setStringToAsciiBytesI5(iconName, _iconPathSize);
+            byte[] iconsAsciiBytes = ByteUtils.setStringToAsciiBytesI5(iconName, _iconPathSize, 0);
             // Converting ASCII to UTF-16 doubles the length, so a 256-byte field becomes 512
             // bytes, which matches _iconLocationOffset.
             byte[] iconsBytes = Encoding.Convert(Encoding.ASCII, Encoding.Unicode, iconsAsciiBytes);
@@ -321,7 +321,7 @@ namespace ChefCommPlus.Device
                 // The instruction fills the last 32 bytes of a 36-byte event, after the four power
                 // bytes.
                 int instructionOffset = _recipeEventSize - _recipeInstructionSize;
-                byte[] instructionTmpArrayBuf = ByteUtils.setStringToAsciiBytesI5(myEvent.Instruction, _recipeInstructionSize);
+                byte[] instructionTmpArrayBuf = ByteUtils.setStringToAsciiBytesI5(myEvent.Instruction, _recipeInstructionSize, 0);
                 instructionTmpArrayBuf.CopyTo(eventTmpArray, instructionOffset);
             }
 
