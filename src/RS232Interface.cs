@@ -162,6 +162,8 @@ namespace ChefCommPlus.Device
                                 // Set Group Id
                                 groupCount++;
                                 cookingValue[13] = (char) (groupCount);
+                                // A recipe with fewer events must not send the previous record's.
+                                Array.Clear(cookingValue, 28, 24);
 
                                 // set group name
                                 string nameg = EncoderUtils.BuildDisplayNameString(g.DisplayNames, _ovenRevision);
