@@ -29,20 +29,38 @@ namespace ChefCommPlus.Tests
             return Path.Combine(folder, name);
         }
 
-        public static MenuMemento RoundTrip(OvenRevision revision, MenuMemento menu)
+        /// <summary>
+        /// Saves the menu to a new file and gives the file's path.
+        /// </summary>
+        public static string Export(OvenRevision revision, MenuMemento menu, bool ovenConnect)
         {
             string file = ScratchFile("menu.bin");
             OpenSaveFileTransfer save = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
             save.FileSpecification = new FileInfo(file);
-            OvenDataInterfaceFactory.getOvenDataInterface(revision, save, false).Export(menu);
+            OvenDataInterfaceFactory.getOvenDataInterface(revision, save, ovenConnect).Export(menu);
+            return file;
+        }
+
+        public static MenuMemento Import(OvenRevision revision, string file)
+        {
             OpenSaveFileTransfer open = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
             open.FileSpecification = new FileInfo(file);
             return OvenDataInterfaceFactory.getOvenDataInterface(revision, open, false).Import();
         }
 
+        public static MenuMemento RoundTrip(OvenRevision revision, MenuMemento menu)
+        {
+            return Import(revision, Export(revision, menu, false));
+        }
+
         public static TemperatureTableEntry Cook(OvenRevision revision, int fahrenheit)
         {
             return revision.NearestCookTemperatureEntry(Temperature.InFahrenheit(fahrenheit));
+        }
+
+        public static TemperatureTableEntry IR(OvenRevision revision, int fahrenheit)
+        {
+            return revision.NearestIRCookTemperatureEntry(Temperature.InFahrenheit(fahrenheit));
         }
 
         /// <summary>

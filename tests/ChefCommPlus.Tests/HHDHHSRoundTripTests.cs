@@ -83,11 +83,7 @@ namespace ChefCommPlus.Tests
         public void ImageOfAnotherRevisionIsRejected(string written, string reading)
         {
             string file = Export(Revision(written, written), Menu(Revision(written, written), 1), false);
-            OpenSaveFileTransfer open = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
-            open.FileSpecification = new FileInfo(file);
-            OvenDataInterface reader = OvenDataInterfaceFactory.getOvenDataInterface(Revision(reading, reading), open, false);
-
-            Exception error = Assert.Throws<Exception>(() => reader.Import());
+            Exception error = Assert.Throws<Exception>(() => Import(Revision(reading, reading), file));
             Assert.Equal("Unexpected data on card.  Please verify that the card matches the currently selected oven.", error.Message);
         }
 
@@ -104,15 +100,6 @@ namespace ChefCommPlus.Tests
             Assert.Equal("Menu" + mark, System.Text.Encoding.ASCII.GetString(linked, 0, 6));
             Assert.Equal(0, (linked[23] + image.Sum(b => b)) % 256);
             Assert.Equal(0, linked.Take(64).Sum(b => b) % 256);
-        }
-
-        static string Export(OvenRevision revision, MenuMemento menu, bool ovenConnect)
-        {
-            string file = ScratchFile("menu.bin");
-            OpenSaveFileTransfer save = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
-            save.FileSpecification = new FileInfo(file);
-            OvenDataInterfaceFactory.getOvenDataInterface(revision, save, ovenConnect).Export(menu);
-            return file;
         }
     }
 }

@@ -149,7 +149,7 @@ namespace ChefCommPlus.Tests
                 menu.NewCookTemp(Cook(revision, 400));
                 Item(Item(menu, "Bagels"), "Plain").NewRecipe().CookTime = 30;
 
-                byte[] image = Export(revision, menu, false), file = Export(revision, menu, true);
+                byte[] image = File.ReadAllBytes(Export(revision, menu, false)), file = File.ReadAllBytes(Export(revision, menu, true));
 
                 Assert.Equal(image.Length + 64, file.Length);
                 Assert.Equal("Menu" + revision.OvenModel.OvenModelID, System.Text.Encoding.ASCII.GetString(file, 0, 6));
@@ -157,14 +157,6 @@ namespace ChefCommPlus.Tests
                 Assert.Equal(0, file.Take(64).Sum(b => b) % 256);
                 Assert.Equal(image.Take(6800), file.Skip(64).Take(6800));
             }
-        }
-
-        private static byte[] Export(OvenRevision revision, MenuMemento menu, bool ovenConnect)
-        {
-            OpenSaveFileTransfer save = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
-            save.FileSpecification = new FileInfo(ScratchFile("menu.bin"));
-            OvenDataInterfaceFactory.getOvenDataInterface(revision, save, ovenConnect).Export(menu);
-            return File.ReadAllBytes(save.FileSpecification.FullName);
         }
 
         [Fact]

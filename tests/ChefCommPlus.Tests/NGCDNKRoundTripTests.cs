@@ -10,11 +10,6 @@ namespace ChefCommPlus.Tests
 {
     public class NGCDNKRoundTripTests
     {
-        private static TemperatureTableEntry IR(OvenRevision revision, int fahrenheit)
-        {
-            return revision.NearestIRCookTemperatureEntry(Temperature.InFahrenheit(fahrenheit));
-        }
-
         /// <summary>
         /// A group of recipes named R1, R2, ... with cook time 60 s more each and an IR set point.
         /// </summary>

@@ -43,11 +43,6 @@ namespace ChefCommPlus.Tests
             return OvenDataInterfaceFactory.getOvenDataInterface(revision, method, false);
         }
 
-        private static TemperatureTableEntry IR(OvenRevision revision, int fahrenheit)
-        {
-            return revision.NearestIRCookTemperatureEntry(Temperature.InFahrenheit(fahrenheit));
-        }
-
         /// <summary>
         /// Item 2 holds two groups; the second has fewer events than the first.
         /// </summary>
