@@ -55,20 +55,13 @@ namespace ChefCommPlus.BusinessObjects
     /// </summary>
     public class CookbookProvider
     {
-        private string _path;
         private RecipeSourceType _sourceType;
 
         public CookbookProvider(string path, RecipeSourceType sourceType, bool create)
         {
-            _path = path;
             _sourceType = sourceType;
             if (create)
                 System.IO.File.Create(path).Dispose();
-        }
-
-        public string Path
-        {
-            get { return _path; }
         }
 
         public RecipeSourceType SourceType

@@ -106,10 +106,16 @@ namespace ChefCommPlus.BusinessObjects
         /// </summary>
         public static SkiaSharp.SKBitmap LoadBase64Image(string base64Image)
         {
-            SkiaSharp.SKBitmap picture = SkiaSharp.SKBitmap.Decode(Convert.FromBase64String(base64Image));
-            if (picture == null)
-                throw new Exception("The data is not an image that can be read.");
-            return picture;
+            // SKBitmap.Decode(byte[]) throws ArgumentNullException on data it has no codec for, so
+            // the codec is made first: it is null when the bytes are no image.
+            using (SkiaSharp.SKData data = SkiaSharp.SKData.CreateCopy(Convert.FromBase64String(base64Image)))
+            using (SkiaSharp.SKCodec codec = SkiaSharp.SKCodec.Create(data))
+            {
+                SkiaSharp.SKBitmap picture = codec == null ? null : SkiaSharp.SKBitmap.Decode(codec);
+                if (picture == null)
+                    throw new Exception("The data is not an image that can be read.");
+                return picture;
+            }
         }
     }
 }
