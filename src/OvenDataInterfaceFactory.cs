@@ -112,6 +112,7 @@ namespace ChefCommPlus.Device
                     case "NGO":
                     case "ECO":
                     case "ECO_ST_SBK":
+                    // Their images grow with the menu's layout, past the mapped drive's size check.
                     case "SOTA":
                     case "ENCORE":
                     case "BULLET":
