@@ -255,8 +255,7 @@ namespace ChefCommPlus.Device
 
         public override byte[] buildOvenConnectArray()
         {
-            // The link image is the card layout shifted by the header size. Filler is 0x01 rather
-            // than blanks.
+            // The link image is the card layout shifted by the header size.
             byte[] ovenConnectArray = ByteUtils.populateBuffer(SMARTCARD_ARRAY_SIZE + OVENCONNECTHEADER_ARRAY_SIZE, 0x01);
 
             byte[] smartcardArray = buildSmartcardArray();
@@ -268,17 +267,8 @@ namespace ChefCommPlus.Device
             processOvenConnectHeader(ovenConnectCheckSum);
 
             _ovenConnectHeader.CopyTo(ovenConnectArray, 0);
-
-            _ovenSetPointArray.CopyTo(ovenConnectArray, 64);
-            _recipesArray.CopyTo(ovenConnectArray, 64);
-            _recipeNamesArray.CopyTo(ovenConnectArray, _recipeNamesOffset + 32);
-            _groupNamesArray.CopyTo(ovenConnectArray, _groupNamesOffset + 32);
-            _menuNamesArray.CopyTo(ovenConnectArray, _menuNamesOffset + 32);
-
-            // The CRC is recomputed here from the section arrays through buildCheckSumArray.
-            setCRC16CheckSum();
-
-            _crc16ChecksumArray.CopyTo(ovenConnectArray, 32816);
+            // The card image, CRC included, follows the header.
+            smartcardArray.CopyTo(ovenConnectArray, OVENCONNECTHEADER_ARRAY_SIZE);
 
             return ovenConnectArray;
         }

@@ -262,17 +262,8 @@ namespace ChefCommPlus.Device
             processOvenConnectHeader(ovenConnectCheckSum);
 
             _ovenConnectHeader.CopyTo(ovenConnectArray, 0);
-
-            // The recipes copy at the same offset then overwrites the set point bytes.
-            _ovenSetPointArray.CopyTo(ovenConnectArray, 64);
-            _recipesArray.CopyTo(ovenConnectArray, 64);
-            _recipeNamesArray.CopyTo(ovenConnectArray, _recipeNamesOffset + 32);
-            _groupNamesArray.CopyTo(ovenConnectArray, _groupNamesOffset + 32);
-            _menuNamesArray.CopyTo(ovenConnectArray, _menuNamesOffset + 32);
-
-            setCRC16CheckSum();
-
-            _crc16ChecksumArray.CopyTo(ovenConnectArray, 32816);
+            // The card image, CRC included, follows the header.
+            smartcardArray.CopyTo(ovenConnectArray, OVENCONNECTHEADER_ARRAY_SIZE);
 
             return ovenConnectArray;
         }

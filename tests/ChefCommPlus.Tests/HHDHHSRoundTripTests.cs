@@ -100,6 +100,10 @@ namespace ChefCommPlus.Tests
             Assert.Equal("Menu" + mark, System.Text.Encoding.ASCII.GetString(linked, 0, 6));
             Assert.Equal(0, (linked[23] + image.Sum(b => b)) % 256);
             Assert.Equal(0, linked.Take(64).Sum(b => b) % 256);
+            Assert.Equal(image, linked.Skip(64));
+            string body = ScratchFile("body.bin");
+            File.WriteAllBytes(body, linked[64..]);
+            CheckRecipe(Import(revision, body), 1);
         }
     }
 }
