@@ -13,8 +13,8 @@ namespace ChefCommPlus.Device
     public class MasterCookbookGenerator {
 
         /// <summary>
-        /// The output file is created first by the provider, then rewritten by CookbookWriter, and
-        /// is re-read afterwards to check that it parses.
+        /// The output file is written by CookbookWriter once every row has parsed, and is re-read
+        /// afterwards to check that it parses.
         /// </summary>
         private FileInfo _inputFile;
         private FileInfo _outputFile;

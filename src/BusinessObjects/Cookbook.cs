@@ -51,7 +51,7 @@ namespace ChefCommPlus.BusinessObjects
     public enum RecipeSourceType { MasterRecipe }
 
     /// <summary>
-    /// The file a cookbook is kept in. Created empty when asked, before anything is written to it.
+    /// The file a cookbook is kept in. It writes nothing itself: CookbookWriter writes the file.
     /// </summary>
     public class CookbookProvider
     {
@@ -60,8 +60,6 @@ namespace ChefCommPlus.BusinessObjects
         public CookbookProvider(string path, RecipeSourceType sourceType, bool create)
         {
             _sourceType = sourceType;
-            if (create)
-                System.IO.File.Create(path).Dispose();
         }
 
         public RecipeSourceType SourceType

@@ -112,13 +112,14 @@ namespace ChefCommPlus.Tests
             };
             MasterCookbookGenerator generator = Generator(
                 new[] { Row(name: "Good") }.Concat(bad.Select(b => b.Row)).ToArray());
+            string xml = generator.OutputFile.FullName;
+            File.WriteAllText(xml, "<earlier/>");
 
             Exception ex = Assert.Throws<Exception>(() => generator.generateCookbook());
 
             string errFile = generator.InputFile.FullName + ".err";
-            string xml = generator.OutputFile.FullName;
             Assert.Contains(errFile, ex.Message);
-            Assert.True(!File.Exists(xml) || new FileInfo(xml).Length == 0);
+            Assert.Equal("<earlier/>", File.ReadAllText(xml));
             Assert.False(File.Exists(xml + ".err"));
             // The good row on line 2 is not reported; each bad row is, once, from line 3 on.
             Assert.Equal(bad.Select((b, i) => "Parse error on line " + (i + 3) + ": " + b.Reason),
