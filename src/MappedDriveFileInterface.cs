@@ -59,6 +59,7 @@ namespace ChefCommPlus.Device
                     this._dataSetSize = 20720;
                     break;
                 case "NGO":
+                case "SOTA":
                 case "ECO":
                     this._dataSetSize = 16384;
                     break;

@@ -17,7 +17,7 @@ namespace ChefCommPlus.Device
 
 		
 		/// <summary>
-		/// For models other than I3, I5 and NGO the data size stays 0. Read then accepts only sizes
+		/// For models other than I3, I5, NGO and SOTA the data size stays 0. Read then accepts only sizes
 		/// that are a multiple of 32K, which includes 0.
 		/// </summary>
 		public OvenConnectFileInterface(OvenRevision ovenRevision, bool allowLargeFileNames)
@@ -28,6 +28,7 @@ namespace ChefCommPlus.Device
                 case "I3":
                 case "I5":
                 case "NGO": 
+                case "SOTA":
                     _dataSetSize = 16 * 1024;
                     break;
             }

@@ -35,6 +35,7 @@ namespace ChefCommPlus.Tests
         {
             MenuMemento menu = new MenuMemento();
             menu.CookTemp = Cook(I5Multi, 450);
+            menu.NewCookTemp(Cook(I5Multi, 350));
             RecipeMemento recipe = Item(Item(menu, "Pizza", "Large"), "Pepperon", "i").NewRecipe();
             recipe.CookTime = 95;
             Event(recipe, 100, "TOPAIR", 80, "WAVE", 50);
@@ -42,20 +43,24 @@ namespace ChefCommPlus.Tests
         }
 
         [Theory]
-        [InlineData(Method.OpenSave)]
-        [InlineData(Method.OvenConnect)]
-        [InlineData(Method.MappedDrive)]
-        public void MenuSurvivesEachFileTransfer(Method kind)
+        [InlineData(Method.OpenSave, "I5", "Pre4ButtonI5")]
+        [InlineData(Method.OvenConnect, "I5", "Pre4ButtonI5")]
+        [InlineData(Method.MappedDrive, "I5", "Pre4ButtonI5")]
+        [InlineData(Method.OvenConnect, "SOTA", "SOTA")]
+        [InlineData(Method.MappedDrive, "SOTA", "SOTA")]
+        public void MenuSurvivesEachFileTransfer(Method kind, string model, string revisionID)
         {
+            OvenRevision revision = Revision(model, revisionID);
             string file = ScratchFile("menu.bin");
             string copy = ScratchFile("menu.bin");
-            Factory(I5Multi, kind, true, file, copy).Export(Menu());
+            Factory(revision, kind, true, file, copy).Export(Menu());
 
-            MenuMemento read = Factory(I5Multi, kind, true, file).Import();
+            MenuMemento read = Factory(revision, kind, true, file).Import();
 
             Assert.Equal(Path.GetDirectoryName(file), read.Path);
             Assert.Equal(450, read.CookTemps[0].Fahrenheit);
-            Assert.Equal(new[] { "Pizza", "Large" }, read.Items[0].DisplayNames);
+            // The SOTA image keeps no group names; its decoder calls each group "GROUP".
+            Assert.Equal(model == "SOTA" ? new[] { "GROUP" } : new[] { "Pizza", "Large" }, read.Items[0].DisplayNames);
             ItemMemento item = read.Items[0].Items[0];
             Assert.Equal(new[] { "Pepperon", "i" }, item.DisplayNames);
             Assert.Equal(95, item.Recipe.CookTime);

@@ -66,8 +66,9 @@ namespace ChefCommPlus.Tests
         [Fact]
         public void EcoKeepsASingleAirPowerAndItsGroupNames()
         {
-            OvenRevision revision = Revision("SOTA", "ECO");
-            MenuMemento menu = Menu(revision, "AIR", 60, "WAVE", 20);
+            OvenRevision revision = Revision("ECO", "ECO");
+            // One power a cook mode of the model: AIR 60, WAVE 20.
+            MenuMemento menu = Menu(revision, revision.OvenModel.OvenCookModes.SelectMany((m, i) => new object[] { m.ID, 60 - 40 * i }).ToArray());
 
             MenuMemento read = RoundTrip(revision, menu);
 
