@@ -10,7 +10,21 @@ using ChefCommPlus.Memento;
 
 class Program
 {
+    // A failed run prints the library's message, not a stack trace.
     static int Main(string[] args)
+    {
+        try
+        {
+            return Run(args);
+        }
+        catch (Exception e)
+        {
+            Console.Error.WriteLine(e.Message);
+            return 1;
+        }
+    }
+
+    static int Run(string[] args)
     {
         if (args.Length == 2)
         {
