@@ -33,11 +33,11 @@ namespace ChefCommPlus.Device
                 }
                 else
                 {
-                    // In two-byte mode, an odd nBytes lets the second write go one index past the
-                    // end when cnt is nBytes minus 1.
+                    // In two-byte mode an odd nBytes has room for only the low byte of the last
+                    // character.
                     byteVector[cnt] = (byte)(ca[i] & 0xff);
                     cnt++;
-                    byteVector[cnt] = (byte)((ca[i] & 0xff00) >> 8);
+                    if (cnt < nBytes) byteVector[cnt] = (byte)((ca[i] & 0xff00) >> 8);
                     cnt++;
                 }
             }
@@ -116,7 +116,7 @@ namespace ChefCommPlus.Device
                 {
                     byteVector[cnt] = (byte)(ca[i] & 0xff);
                     cnt++;
-                    byteVector[cnt] = (byte)((ca[i] & 0xff00) >> 8);
+                    if (cnt < nBytes) byteVector[cnt] = (byte)((ca[i] & 0xff00) >> 8);
                     cnt++;
                 }
             }
@@ -178,7 +178,9 @@ namespace ChefCommPlus.Device
             }
             else
             {
-                for (int i = 0; i < s.Length; i++)
+                // An added line break takes a byte, so the text still stops short of the last
+                // byte.
+                for (int i = 0; i < s.Length && cnt < nBytes - 1; i++)
                 {
                     if ('\n' == ca[i])
                     {

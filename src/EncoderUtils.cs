@@ -197,10 +197,9 @@ namespace ChefCommPlus.Device
 			// DH Oven appends the cooktime to the end of recipe
 			if (ovType == OvenType.DHOven)
 			{
-				// Both statements write at index count, so the minutes byte is overwritten by the
-				// seconds byte.
-				retVal[count] = ByteUtils.setOneByte((int)minutes);
-				retVal[count++] = ByteUtils.setOneByte((int)seconds);
+				// Minutes then seconds, in the two bytes after the last event.
+				retVal[count * 2] = ByteUtils.setOneByte((int)minutes);
+				retVal[count * 2 + 1] = ByteUtils.setOneByte((int)seconds);
 			}
 
 			return retVal;

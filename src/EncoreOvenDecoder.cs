@@ -203,12 +203,12 @@ namespace ChefCommPlus.Device
 			// Build the icon table if necessary.
 			List<string> groupIconNames = new List<string>();
 			// Only the Icons and EventMsgsIcons layouts carry a group icon table, with one
-			// 256-byte path per group.
+			// 512-byte UTF-16 slot per group.
 			if (_feature > 1)
 			{
 				for (int i = 0; i < NUM_GROUPS; i++)
 				{
-					string iconNameValue = extractIconName(_groupIconsOffset + i * _iconPathSize);
+					string iconNameValue = extractIconName(_groupIconsOffset + i * 2 * _iconPathSize);
 					groupIconNames.Add(iconNameValue);
 				}
 			}

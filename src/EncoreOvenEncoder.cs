@@ -16,10 +16,9 @@ namespace ChefCommPlus.Device
     class EncoreOvenEncoder : RevisedOvenConnectCompatibleEncoder
     {
         /// <summary>
-        /// Static, so the constructor's change for an "HHD" revision affects every instance created
-        /// afterwards, not just this one.
+        /// Per instance, so the constructor's change for an "HHD" revision stays with that encoder.
         /// </summary>
-        private static OvenType OVEN_TYPE = OvenType.SPECIAL_APPLICATION;
+        private OvenType OVEN_TYPE = OvenType.SPECIAL_APPLICATION;
         
         private string OVEN_MODEL = "En";
         
@@ -266,7 +265,7 @@ namespace ChefCommPlus.Device
             {
                 if (!String.IsNullOrEmpty(group.Icon))
                 {
-                    writeIconToBuffer(group.Icon, _groupIconsArray, numGroups * this._iconPathSize);
+                    writeIconToBuffer(group.Icon, _groupIconsArray, numGroups * GROUP_ICONS_AUDIO_SIZE);
                 }
             }
 

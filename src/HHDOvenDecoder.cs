@@ -102,10 +102,10 @@ namespace ChefCommPlus.Device
             {
 
                 // There are eight set points, one per menu, in two-byte steps from 0x10. The field
-                // moves forward, so a second decode on the same instance starts at 0x20.
-                int inverse_temp = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET, _smartCardArray);
+                // stays put, so a second decode on the same instance starts at 0x10 again.
+                // Set point is two bytes in binary staggered format
+                int inverse_temp = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET + 2 * i, _smartCardArray);
                 menu.CookTemps.Add(_revision.NearestCookTemperatureEntry(Temperature.InFahrenheit(inverse_temp)));
-                OVEN_SET_POINT_OFFSET += 2; // Set point is two bytes in binary staggered format	
             }
 
             // Do base offset calcs here...reduce code

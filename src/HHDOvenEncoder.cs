@@ -76,6 +76,12 @@ namespace ChefCommPlus.Device
         /// </summary>
         private void processHHDMultiMenu(MenuMemento myMenu)
         {
+            // Blank again, so nothing of an earlier menu on this encoder stays.
+            _recipesArray = ByteUtils.populateBufferWithBlanks(_recipesArray.Length);
+            _recipeNamesArray = ByteUtils.populateBufferWithBlanks(_recipeNamesArray.Length);
+            _groupNamesArray = ByteUtils.populateBufferWithBlanks(_groupNamesArray.Length);
+            _menuNamesArray = ByteUtils.populateBufferWithBlanks(_menuNamesArray.Length);
+            _ovenSetPointArray = new byte[16];
             int numMenus = 0;
             foreach (var menuItemMemento in myMenu.Items)
             {

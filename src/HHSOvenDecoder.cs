@@ -110,9 +110,8 @@ namespace ChefCommPlus.Device
             // hhs oven has 4 cook temps
             for (int i = 0; i < 4; i++)
             {
-                I5_SETPOINT = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET, _smartCardArray);
+                I5_SETPOINT = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET + 2 * i, _smartCardArray);
                 myMenu.CookTemps.Add(_revision.NearestCookTemperatureEntry(Measures.Temperature.InFahrenheit(I5_SETPOINT)));  
-                OVEN_SET_POINT_OFFSET += 2;
           }
             string[] menuNamesArray = DecoderUtils.getNamesArray(NUM_MENUS_PER_FILE, _ovenType, _menuNamesOffset, _smartCardArray);
             string[] groupNamesArray = DecoderUtils.getNamesArray(NUM_GROUPS_PER_FILE, _ovenType, _groupNamesOffset, _smartCardArray);

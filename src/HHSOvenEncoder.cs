@@ -61,6 +61,11 @@ namespace ChefCommPlus.Device
 
         private void processHHSMultiMenu(MenuMemento myMenu)
         {
+            // Blank again, so nothing of an earlier menu on this encoder stays.
+            _recipesArray = ByteUtils.populateBufferWithBlanks(_recipesArray.Length);
+            _recipeNamesArray = ByteUtils.populateBufferWithBlanks(_recipeNamesArray.Length);
+            _groupNamesArray = ByteUtils.populateBufferWithBlanks(_groupNamesArray.Length);
+            _menuNamesArray = ByteUtils.populateBufferWithBlanks(_menuNamesArray.Length);
             int numMenus = 0;
             foreach (var menuItemMemento in myMenu.Items)
             {

@@ -255,11 +255,10 @@ namespace ChefCommPlus.Device
 			string[] subGroupNameList = null;
 			for (int i = 0; i < NUM_COOK_MODES; i++)
             {
-				int cookTemp            = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET, _smartCardArray);
+				// The set points are two bytes apart; the offset itself stays put, so a second
+				// decode reads the same four.
+				int cookTemp            = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET + 2 * i, _smartCardArray);
                 core.CookTemps.Add(_revision.NearestCookTemperatureEntry(Temperature.InFahrenheit(cookTemp)));
-				// This advances the shared set-point offset. WriteMenuMemento can therefore run
-				// only once per verifyData; a second run would read past the four set-points.
-				OVEN_SET_POINT_OFFSET += 2;
             }
 
 			// read the names
@@ -281,13 +280,13 @@ namespace ChefCommPlus.Device
 
             List<string> iconList       = new List<string>();
 
-            // Group icon paths exist only for the two icon layouts. Their list is indexed by group
-            // order and is used only for non-NUKE cards.
+            // Group icon paths exist only for the two icon layouts, one 512-byte UTF-16 slot a
+            // group. Their list is indexed by group order and is used only for non-NUKE cards.
             if (1 < _feature)
             {
                 for (int i = 0; i < NUM_GROUPS_PER_FILE; i++)
                 {
-                    string filename		    = extractIconName(_groupIconsOffset + i * _iconPathSize);
+                    string filename		    = extractIconName(_groupIconsOffset + i * 2 * _iconPathSize);
                     iconList.Add(filename);
                 }
             }

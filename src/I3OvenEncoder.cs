@@ -247,7 +247,7 @@ namespace ChefCommPlus.Device
             
             if (1 < _feature && (!string.IsNullOrEmpty(group.Icon)))
             {                
-                writeIconToBuffer(group.Icon, this._groupIconsArray, numGroups * _iconPathSize);
+                writeIconToBuffer(group.Icon, this._groupIconsArray, numGroups * GROUP_ICONS_AUDIO_SIZE);
             }
 
             int groupNum = numTopGroups * MAX_GROUPS + numGroups;

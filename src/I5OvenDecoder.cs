@@ -108,14 +108,12 @@ namespace ChefCommPlus.Device
             {
                 int ovenSetPoint;
 
-                // Four 2-byte set points are read one after another. The offset field is advanced
-                // in place, so a second call on the same instance would read from past the
-                // set-point area.
+                // Four 2-byte set points are read one after another from the offset field, which
+                // stays put for the next call on the same instance.
                 for (int ovenSetPointCnt = 0; ovenSetPointCnt < 4; ovenSetPointCnt++)
                 {
-                    ovenSetPoint = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET, this._smartCardArray);
+                    ovenSetPoint = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET + 2 * ovenSetPointCnt, this._smartCardArray);
                     menu.CookTemps.Add(_revision.NearestCookTemperatureEntry(Temperature.InFahrenheit(ovenSetPoint)));
-                    OVEN_SET_POINT_OFFSET = OVEN_SET_POINT_OFFSET + 2;
                 }
 
                 // 20 groups and 200 names match the I3 encoder's Legacy layout.

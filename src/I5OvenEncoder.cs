@@ -203,9 +203,9 @@ namespace ChefCommPlus.Device
 
 		private byte[] buildCheckSumArray_i5()
 		{
-			// 32766 is the card size minus the two CRC bytes. These offsets must match
-			// buildSmartcardArray or the stored CRC will not describe the card.
-			byte[] myCheckSumArray = new byte[CHECKSUM_ARRAY_SIZE];
+			// 32766 is the card size minus the two CRC bytes. These offsets and the fill of 1 must
+			// match buildSmartcardArray or the stored CRC will not describe the card.
+			byte[] myCheckSumArray = ByteUtils.populateBuffer(CHECKSUM_ARRAY_SIZE, 1);
 			_recipesArray.CopyTo(myCheckSumArray,0);
 			_recipeNamesArray.CopyTo(myCheckSumArray, 20480);
 			_groupNamesArray.CopyTo(myCheckSumArray, 28672);
@@ -279,6 +279,11 @@ namespace ChefCommPlus.Device
 		public override byte[] buildSmartcardArray()
 		{
 			byte[] smartCardArray;
+			// Blank again, so nothing of an earlier menu on this encoder stays.
+			_recipesArray = ByteUtils.populateBufferWithBlanks(_recipesArray.Length);
+			_recipeNamesArray = ByteUtils.populateBufferWithBlanks(_recipeNamesArray.Length);
+			_groupNamesArray = ByteUtils.populateBufferWithBlanks(_groupNamesArray.Length);
+			_ovenSetPointArrayi5Multi = new byte[8];
 
 			if (_revisionType == OvenRevision.RevisionType.strictI5)
 			{

@@ -144,9 +144,9 @@ namespace ChefCommPlus.Device
             }
             else
             { 
-                // Non-short-circuit & here still means both tests must fail: a multiple of the
-                // model size, such as 32768 for 16384, is accepted.
-                if(buffer.Length != this._dataSetSize & buffer.Length % this._modulusDataSize != 0)
+                // Both tests must fail: a multiple of the model size, such as 32768 for 16384, is
+                // accepted, and the modulus is not taken when the size matches.
+                if(buffer.Length != this._dataSetSize && buffer.Length % this._modulusDataSize != 0)
                     throw new Exception("Expected " + this._dataSetSize + " bytes for this oven.  Input file contains " + buffer.Length + " bytes.");
             }
             return buffer;

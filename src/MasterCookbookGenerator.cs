@@ -21,7 +21,7 @@ namespace ChefCommPlus.Device
         private decimal _version;
         private DateTime _releaseDate;
 
-        private StringBuilder _messages;
+        private StringBuilder _messages = new StringBuilder();
 
         private char[] _tabDelimiter   = new char[] { '\t' };
         private char[] _commaDelimiter = new char[] { ',' };
@@ -70,8 +70,6 @@ namespace ChefCommPlus.Device
         /// Any error messages.
         /// </summary>
         public String Messages {
-            // This throws NullReferenceException until generateCookbook has run once, because
-            // _messages is only created there.
             get { return _messages.ToString(); }
         }
 
@@ -294,7 +292,7 @@ namespace ChefCommPlus.Device
             detail.Comments = atoms[21];
 
             // Keywords.
-            String[] keywordArray = atoms[23].Split(_commaDelimiter);
+            String[] keywordArray = atoms[23].Split(_commaDelimiter, StringSplitOptions.RemoveEmptyEntries);
             foreach (String k in keywordArray) {
                 recipe.AddKeyword(new Keyword(k));
             }
@@ -486,7 +484,7 @@ namespace ChefCommPlus.Device
 
         private String getBase64Image(String url) {
             String imgString = null;
-            WebClient wc = new WebClient();
+            using WebClient wc = new WebClient();
 
             // This should throw an exception on any error condition, which
             // is what we wanted anyway.

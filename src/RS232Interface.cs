@@ -420,14 +420,15 @@ namespace ChefCommPlus.Device
         }
 
         /// <summary>
-        /// Sends a command and waits for the reply. Both reply fields are cleared first so a reply
-        /// from a previous command is not taken for this one; the error flag is not cleared.
+        /// Sends a command and waits for the reply. The reply fields and the error flag are
+        /// cleared first so a reply or error from a previous command is not taken for this one.
         /// </summary>
         protected byte[] queryOven(char cmd, char[] data)
         {
                 byte[] message = null; // retval
             _ovenReceivedData = null;
             _ovenReadTimeout = false;
+            _ovenReadError = false;
 
             sendOvenCmd(cmd, data);
 
@@ -495,8 +496,7 @@ namespace ChefCommPlus.Device
                 }
                 if (_ovenReadError)
                 {
-                    // The error flag is never reset in this class, so after one port error every
-                    // later read fails at once.
+                    // Set by a port error since this command was sent.
                     throw new System.TimeoutException("port read error");
                 }
                 if (_ovenReceivedData != null)

@@ -52,8 +52,11 @@ namespace ChefCommPlus.Device
         /// <summary> Encodes the specified menu memento to a byte array. </summary>
         public byte[] Encode(MenuMemento menu)
         {
-            // The section arrays are created only in the constructor, so encoding a second menu on
-            // the same instance keeps any names and records the new menu does not overwrite.
+            // The section arrays start blank again, so a second menu on the same instance keeps
+            // nothing of the first.
+            _recipesArray = EncoderUtils.InitializeRecipesArray(RECIPES_ARRAY_SIZE, OVEN_TYPE);
+            _groupNamesArray = EncoderUtils.InitializeNamesArray(GROUP_NAMES_ARRAY_SIZE, 32);
+            _recipeNamesArray = EncoderUtils.InitializeNamesArray(RECIPE_NAMES_ARRAY_SIZE, 32);
             _theMenu = menu;
             return buildSmartcardArray();
         }

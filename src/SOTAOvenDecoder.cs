@@ -96,8 +96,8 @@ namespace ChefCommPlus.Device
             // 546 = 34 + 512. The extra 512 bytes hold the recipe's icon path, which is read using
             // m_iconLocationOffset.
             m_recipeEventsSizeMap[Icons] = 546;
-            // There are 16 group icon paths of 640 bytes each, so 141824 + 16*640 = 152064, which
-            // is where the group names begin.
+            // There are 16 group icon paths of 512 bytes each, then 2048 bytes of 0xFF, so 141824 +
+            // 16*512 + 2048 = 152064, which is where the group names begin.
             m_groupIconsOffsetMap[Icons] = 141824;
             m_groupNamesOffsetMap[Icons] = 152064;
             m_recipeNamesOffsetMap[Icons] = 152320;
@@ -247,11 +247,11 @@ namespace ChefCommPlus.Device
             // Write the values to memento objects
             MenuMemento menu = new MenuMemento();
             menu.OvenCapability = (MenuMemento.MenuMementoType)m_feature;
-            // Reads two set temperatures stored 4 bytes apart. OVEN_SET_POINT_OFFSET itself moves
-            // forward, so a second call starts 8 bytes further on.
+            // Reads two set temperatures stored 4 bytes apart. OVEN_SET_POINT_OFFSET itself stays
+            // put, so a second call reads the same two.
             for (int i = 0; i < NUM_QUANTITIES; i++)
             {
-                int upSetpoint = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET, _smartCardArray);
+                int upSetpoint = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET + 4 * i, _smartCardArray);
                 if (!m_resetMaxTemp)
                 {
                     // A set point above 540 that is above the revision's highest entry adds one
@@ -270,8 +270,6 @@ namespace ChefCommPlus.Device
                     }
                 }
                 menu.CookTemps.Add(_revision.NearestCookTemperatureEntry(Temperature.InFahrenheit(upSetpoint)));
-
-                OVEN_SET_POINT_OFFSET += 4;
             }
 
             List<string> iconGroupList = new List<string>();
@@ -281,7 +279,7 @@ namespace ChefCommPlus.Device
             {
                 for (int j = 0; j < NUM_GROUPS; j++)
                 {
-                    string loc = extractIconName(m_groupIconsOffset + j * m_iconPathSize);
+                    string loc = extractIconName(m_groupIconsOffset + j * 2 * m_iconPathSize);
                     iconGroupList.Add(loc);
                 }
             }

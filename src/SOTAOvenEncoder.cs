@@ -199,7 +199,7 @@ namespace ChefCommPlus.Device
             // Capabilities above 1 carry group icons; 0 and 1 have no icon area.
             if (1 < _feature && !string.IsNullOrEmpty(group.Icon))
             {
-                writeIconToBuffer(group.Icon, _groupIconsArray, numGroups * _iconPathSize);
+                writeIconToBuffer(group.Icon, _groupIconsArray, numGroups * GROUP_ICONS_AUDIO_SIZE);
             }
 
             List<string> displayNames = new List<string>();

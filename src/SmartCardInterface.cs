@@ -208,14 +208,16 @@ namespace ChefCommPlus.Device
                     // disconnect from the card
                     handle.Disconnect();
                 }
+                else
+                {
+                    throw new Exception("Card not detected.  Please verify the card is properly inserted.");
+                }
 
                 // context is not released if an exception is thrown earlier. Only the resource
                 // manager is cleaned up in finally.
                 context.Shutdown();
                 context.Dispose();
 
-                // If Connect returned false, the buffer is still all zeros. It passes this check
-                // and is returned as though it had been read.
                 if (!verifyDataPresent(smartCardData))
                 {
                     throw new Exception("Unable to read data from card.  Please verify the card is not inserted upside down.");
@@ -313,8 +315,8 @@ namespace ChefCommPlus.Device
                     while (true)
                     {
                         // every pass through this loop should write 8192 bytes, except the last one,
-                        // which should only write the remaining amount to finish the entire length.
-                        int thisBlockSize = Math.Min(MAX_BLOCK_SIZE, smartCardData.Length - dataIdx);
+                        // which should only write the remaining amount to finish numBytesToWrite.
+                        int thisBlockSize = Math.Min(MAX_BLOCK_SIZE, numBytesToWrite - dataIdx);
 
                         // the return value is the count of bytes actually written.
                         int writeLength = handle.WriteMemory(
@@ -328,9 +330,7 @@ namespace ChefCommPlus.Device
                         // but we need to make sure we increment the counter
                         // to that stopping point.
                         dataIdx += writeLength;
-                        // An exact equality test is used. If the count overshoots numBytesToWrite,
-                        // or numBytesToWrite is larger than the array, this never matches and the
-                        // loop keeps going.
+                        // The blocks are sized to end exactly at numBytesToWrite.
                         if (dataIdx == numBytesToWrite)
                         {
                             break;
@@ -339,6 +339,10 @@ namespace ChefCommPlus.Device
 
                     // disconnect from the card
                     handle.Disconnect();
+                }
+                else
+                {
+                    throw new Exception("Card not detected.  Please verify the card is properly inserted.");
                 }
 
                 context.Shutdown();

@@ -68,10 +68,9 @@ namespace ChefCommPlus.Device
             // Ensure IR Temp is within range for oven
             if (_revisionType == OvenRevision.RevisionType.DEKA_ITPS)
             {
-                // The card holds a one-based index into the idle range. A zero byte gives index -1
-                // and throws before any range check runs.
-                int temp = ByteUtils.getIntFromByte(_smartCardArray[_idleIRTempOffset]);
-                int indexedIRIdleTemp = _revision.IdleIRTemp_IdleIRRange[temp - 1].Fahrenheit;
+                // The card holds the idle temperature itself, two bytes, as WriteMenuMemento reads
+                // it.
+                int indexedIRIdleTemp = DecoderUtils.getTemperatureValue(_idleIRTempOffset, _smartCardArray);
                 if ((indexedIRIdleTemp < _revision.LowestIdleIRTemperatureEntry().Fahrenheit) ||
                     (indexedIRIdleTemp > _revision.HighestIdleIRTemperatureEntry().Fahrenheit))
                 {

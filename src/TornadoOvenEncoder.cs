@@ -13,7 +13,7 @@ namespace ChefCommPlus.Device
   /// </summary>
   public class TornadoOvenEncoder : OvenMenuEncoder
   {
-    private static OvenType OVEN_TYPE = OvenType.SMALL;
+    private OvenType OVEN_TYPE = OvenType.SMALL;
     private static int RECIPES_ARRAY_SIZE = 2048;
     private static int GROUP_NAMES_ARRAY_SIZE = 256;
     private static int RECIPE_NAMES_ARRAY_SIZE = 2048;
@@ -73,6 +73,11 @@ namespace ChefCommPlus.Device
      */
     private void processMenu()
     {
+      // Blank again, so nothing of an earlier menu on this encoder stays.
+      _recipesArray = EncoderUtils.InitializeRecipesArray(_recipesArray.Length, OVEN_TYPE);
+      _groupNamesArray = EncoderUtils.InitializeNamesArray(_groupNamesArray.Length, 32);
+      _recipeNamesArray = EncoderUtils.InitializeNamesArray(_recipeNamesArray.Length, 32);
+      _irSetPointArray = new byte[_irSetPointArray.Length];
       IList<ItemMemento> groups = _menu.Items;
       int group = 0;
       // The group's position in the menu, not any stored id, decides where its name, recipes and
@@ -82,6 +87,7 @@ namespace ChefCommPlus.Device
         group++;
       }
       processOvenTempIndex();
+      processCardPresentTest();
       if (_revisionType == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCCTH)
          processNGCDualTemps();
       processIdleIRAndCookTemp();

@@ -41,11 +41,32 @@ namespace ChefCommPlus.Tests
             return file;
         }
 
+        /// <summary>
+        /// Saves earlier, then menu, through one interface, as a caller saving twice does, and
+        /// checks that the file holds just what saving menu alone writes.
+        /// </summary>
+        public static void AssertSavedAfter(OvenRevision revision, MenuMemento earlier, MenuMemento menu)
+        {
+            string file = ScratchFile("menu.bin");
+            OpenSaveFileTransfer save = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
+            save.FileSpecification = new FileInfo(file);
+            OvenDataInterface saved = OvenDataInterfaceFactory.getOvenDataInterface(revision, save, false);
+            saved.Export(earlier);
+            saved.Export(menu);
+            Assert.Equal(File.ReadAllBytes(Export(revision, menu, false)), File.ReadAllBytes(file));
+        }
+
+        /// <summary>
+        /// Opens the file twice through one interface, as a caller reopening it does, and gives
+        /// the second reading.
+        /// </summary>
         public static MenuMemento Import(OvenRevision revision, string file)
         {
             OpenSaveFileTransfer open = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
             open.FileSpecification = new FileInfo(file);
-            return OvenDataInterfaceFactory.getOvenDataInterface(revision, open, false).Import();
+            OvenDataInterface opened = OvenDataInterfaceFactory.getOvenDataInterface(revision, open, false);
+            opened.Import();
+            return opened.Import();
         }
 
         public static MenuMemento RoundTrip(OvenRevision revision, MenuMemento menu)

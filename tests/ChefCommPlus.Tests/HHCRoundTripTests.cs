@@ -42,6 +42,9 @@ namespace ChefCommPlus.Tests
             Assert.Equal(TimeSpan.FromSeconds(103), pizza.Recipe.BeltSpeedR);
             Assert.Equal(TimeSpan.FromSeconds(203), pizza.Recipe.BeltSpeedF);
             Assert.Equal(new[] { 100, 43, 57 }, new[] { pizza.Recipe.Events[0].PercentTime, Power(pizza.Recipe.Events[0], "TOPAIR"), Power(pizza.Recipe.Events[0], "BOTTOMAIR") });
+            MenuMemento seven = Menu(475);
+            seven.Items[0].Items.RemoveAt(7);
+            AssertSavedAfter(Revision("HHC", "CT"), Menu(475), seven);
         }
 
         [Fact]

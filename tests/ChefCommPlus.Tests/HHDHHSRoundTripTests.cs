@@ -62,6 +62,7 @@ namespace ChefCommPlus.Tests
 
             Assert.Equal(menus, read.Items.Count);
             CheckRecipe(read, menus);
+            AssertSavedAfter(revision, Menu(revision, menus), Menu(revision, menus - 1));
         }
 
         [Theory]

@@ -4,6 +4,7 @@ using System.Linq;
 using ChefCommPlus.BusinessObjects;
 using ChefCommPlus.Device;
 using ChefCommPlus.Memento;
+using ChefCommPlus.Utilities;
 using Xunit;
 using static ChefCommPlus.Tests.Fixtures;
 
@@ -23,7 +24,14 @@ namespace ChefCommPlus.Tests
             Event(recipe, 30, "TOPAIR", 40, "BOTTOMAIR", 50, "WAVE", 60);
             Event(recipe, 70, "TOPAIR", 100, "BOTTOMAIR", 90, "WAVE", 0);
 
-            MenuMemento read = RoundTrip(revision, menu);
+            string file = Export(revision, menu, false);
+            MenuMemento read = Import(revision, file);
+
+            // The CRC in the last two bytes covers the card as written, filler included.
+            byte[] image = File.ReadAllBytes(file);
+            CRCTool crc = new CRCTool();
+            crc.Init(CRCTool.CRCCode.CRC16_XMODEM);
+            Assert.Equal((int)crc.crctablefast(image.Take(32766).ToArray()), image[32766] << 8 | image[32767]);
 
             Assert.Equal(475, read.CookTemp.Fahrenheit);
             Assert.Equal(new[] { "Pizza", "Large" }, read.Items[0].DisplayNames);
@@ -38,6 +46,9 @@ namespace ChefCommPlus.Tests
             Assert.Equal(70, events[1].PercentTime);
             Assert.Equal(90, Power(events[1], "BOTTOMAIR"));
             Assert.Equal(0, events[2].PercentTime);
+            MenuMemento bare = new MenuMemento();
+            bare.CookTemp = read.CookTemp;
+            AssertSavedAfter(revision, menu, bare);
         }
     
         [Fact]
@@ -99,11 +110,16 @@ namespace ChefCommPlus.Tests
             recipe.CookTime = 200;
             Event(recipe, 50, "TOPAIR", 10).Instruction = "Add cheese";
             Event(recipe, 50, "WAVE", 90).Instruction = "Turn the pizza over";
+            Item(menu, "Subs").Icon = "/menus/subs.png";
 
-            MenuMemento read = RoundTrip(revision, menu);
+            string file = Export(revision, menu, false);
+            MenuMemento read = Import(revision, file);
 
             Assert.Equal(MenuMemento.MenuMementoType.EventMsgsIcons, read.OvenCapability);
             Assert.Equal("icons/pizza.png", read.Items[0].Icon);
+            // Group icons take 512-byte slots from 162448.
+            Assert.Equal("icons/subs.png", read.Items[1].Icon);
+            Assert.Equal("icons/subs.png", System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(file), 162448 + 512, 28));
             ItemMemento cheese = read.Items[0].Items[0];
             Assert.Equal("icons/cheese.png", cheese.Icon);
             Assert.Equal(200, cheese.Recipe.CookTime);

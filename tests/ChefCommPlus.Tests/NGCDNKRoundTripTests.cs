@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using ChefCommPlus.BusinessObjects;
 using ChefCommPlus.Measures;
@@ -35,8 +36,15 @@ namespace ChefCommPlus.Tests
         {
             OvenRevision revision = Revision("NGC", "NGC");
 
-            MenuMemento read = RoundTrip(revision, Menu(revision, 2));
+            string file = Export(revision, Menu(revision, 2), false);
+            MenuMemento read = Import(revision, file);
 
+            // The card-present block at 0x1FF0 carries 0x5A in its byte 13.
+            Assert.Equal(0x5A, File.ReadAllBytes(file)[0x1FF0 + 13]);
+            MenuMemento bare = new MenuMemento();
+            bare.CookTemp = read.CookTemp;
+            bare.IRIdleTemp = read.IRIdleTemp;
+            AssertSavedAfter(revision, Menu(revision, 2), bare);
             Assert.Equal(425, read.CookTemp.Fahrenheit);
             Assert.Equal(600, read.IRIdleTemp.Fahrenheit);
             Assert.Equal(new[] { "Subs", "Hot" }, read.Items[0].DisplayNames);
@@ -94,6 +102,14 @@ namespace ChefCommPlus.Tests
             menu.Items[0].Items[0].Recipe.IRCookTemperatureEntry = new TemperatureTableEntry(1, -17, 0);
             Assert.Equal(1000, RoundTrip(revision, menu).Items[0].Items[0].Recipe.IRCookTemperatureEntry.Fahrenheit);
 
+            // The dual-temperature revision keeps its first idle temperature after two index bytes.
+            OvenRevision dual = Revision("NGC", "DUALNGC");
+            menu = Menu(dual, 1);
+            menu.IRIdleTemp = new TemperatureTableEntry(1, 93, 200);
+            menu.NewCookTemp(Cook(dual, 350));
+            menu.NewIRIdleTemp(IR(dual, 900));
+            Assert.StartsWith("Unexpected data on card.", Assert.Throws<Exception>(() => RoundTrip(dual, menu)).Message);
+
             OvenRevision sbk = Revision("NGC", "SBK");
             menu = SBKMenu(sbk);
             menu.IRIdleTemp = new TemperatureTableEntry(1, 537, 1000 + 50);
@@ -126,6 +142,9 @@ namespace ChefCommPlus.Tests
         public void SBKMenuKeepsFourQuantitiesARecipe()
         {
             OvenRevision revision = Revision("NGC", "SBK");
+            MenuMemento longer = SBKMenu(revision);
+            Item(Item(longer, "Shakes"), "Vanilla");
+            AssertSavedAfter(revision, longer, SBKMenu(revision));
 
             MenuMemento read = RoundTrip(revision, SBKMenu(revision));
 

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text;
 using ChefCommPlus.BusinessObjects;
 using ChefCommPlus.Memento;
 using Xunit;
@@ -95,15 +97,16 @@ namespace ChefCommPlus.Tests
             Assert.Equal(91, last.Recipe.CookTime);
         }
 
-        // Each layout is told apart by file size, with its own record size and offsets.
+        // Each layout is told apart by file size, with its own record size and offsets; groupIcons
+        // is where the layout's group icon table starts.
         [Theory]
-        [InlineData("NACOGZ_48EC1_0", Layout.EventMsgs)]
-        [InlineData("NACOGZ_48EC1_0", Layout.Icons)]
-        [InlineData("NACOGZ_48EC1_0", Layout.EventMsgsIcons)]
-        [InlineData("ENCORE", Layout.EventMsgs)]
-        [InlineData("ENCORE", Layout.Icons)]
-        [InlineData("ENCORE", Layout.EventMsgsIcons)]
-        public void FeatureLayoutsKeepInstructionsAndIcons(string revisionID, Layout layout)
+        [InlineData("NACOGZ_48EC1_0", Layout.EventMsgs, 0)]
+        [InlineData("NACOGZ_48EC1_0", Layout.Icons, 141824)]
+        [InlineData("NACOGZ_48EC1_0", Layout.EventMsgsIcons, 207360)]
+        [InlineData("ENCORE", Layout.EventMsgs, 0)]
+        [InlineData("ENCORE", Layout.Icons, 141344)]
+        [InlineData("ENCORE", Layout.EventMsgsIcons, 190496)]
+        public void FeatureLayoutsKeepInstructionsAndIcons(string revisionID, Layout layout, int groupIcons)
         {
             OvenRevision revision = Revision(revisionID == "ENCORE" ? "ENCORE" : "SOTA", revisionID);
             MenuMemento menu = Menu(revision, "AIR", 60, "WAVE", 20);
@@ -111,13 +114,17 @@ namespace ChefCommPlus.Tests
             bool messages = layout != Layout.Icons;
             bool icons = layout != Layout.EventMsgs;
 
-            MenuMemento read = RoundTrip(revision, menu);
+            string file = Export(revision, menu, false);
+            MenuMemento read = Import(revision, file);
 
             Assert.Equal(layout, read.OvenCapability);
             ItemMemento item = Recipe(read);
             Assert.Equal(messages ? "Turn the pan" : null, item.Recipe.EventArray[0].Instruction);
             Assert.Equal(icons ? "icons/subs.png" : null, read.Items[1].Icon);
             Assert.Equal(icons ? "icons/club.png" : null, item.Icon);
+            // A group icon slot holds a 256-character path as UTF-16: the second group's is 512 on.
+            if (icons)
+                Assert.Equal("icons/subs.png", Encoding.Unicode.GetString(File.ReadAllBytes(file), groupIcons + 512, 28));
         }
 
         [Fact]
