@@ -52,11 +52,6 @@ namespace ChefCommPlus.Device
         /// <summary> Encodes the specified menu memento to a byte array. </summary>
         public byte[] Encode(MenuMemento menu)
         {
-            // The section arrays start blank again, so a second menu on the same instance keeps
-            // nothing of the first.
-            _recipesArray = EncoderUtils.InitializeRecipesArray(RECIPES_ARRAY_SIZE, OVEN_TYPE);
-            _groupNamesArray = EncoderUtils.InitializeNamesArray(GROUP_NAMES_ARRAY_SIZE, 32);
-            _recipeNamesArray = EncoderUtils.InitializeNamesArray(RECIPE_NAMES_ARRAY_SIZE, 32);
             _theMenu = menu;
             return buildSmartcardArray();
         }
@@ -67,6 +62,10 @@ namespace ChefCommPlus.Device
 		/// </summary>
 		private  void  processMenu()
 		{
+            // Blank again, so nothing of an earlier menu on this encoder stays.
+            _recipesArray = EncoderUtils.InitializeRecipesArray(RECIPES_ARRAY_SIZE, OVEN_TYPE);
+            _groupNamesArray = EncoderUtils.InitializeNamesArray(GROUP_NAMES_ARRAY_SIZE, 32);
+            _recipeNamesArray = EncoderUtils.InitializeNamesArray(RECIPE_NAMES_ARRAY_SIZE, 32);
 
             IList<ItemMemento> Groups = _theMenu.Items;
 

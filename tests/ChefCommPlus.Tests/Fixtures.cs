@@ -30,30 +30,27 @@ namespace ChefCommPlus.Tests
         }
 
         /// <summary>
-        /// Saves the menu to a new file and gives the file's path.
+        /// Saves the menu to a new file and gives the file's path. An earlier menu is saved first
+        /// through the same interface, as a caller saving twice does.
         /// </summary>
-        public static string Export(OvenRevision revision, MenuMemento menu, bool ovenConnect)
+        public static string Export(OvenRevision revision, MenuMemento menu, bool ovenConnect, MenuMemento earlier = null)
         {
             string file = ScratchFile("menu.bin");
             OpenSaveFileTransfer save = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
             save.FileSpecification = new FileInfo(file);
-            OvenDataInterfaceFactory.getOvenDataInterface(revision, save, ovenConnect).Export(menu);
+            OvenDataInterface saved = OvenDataInterfaceFactory.getOvenDataInterface(revision, save, ovenConnect);
+            if (earlier != null)
+                saved.Export(earlier);
+            saved.Export(menu);
             return file;
         }
 
         /// <summary>
-        /// Saves earlier, then menu, through one interface, as a caller saving twice does, and
-        /// checks that the file holds just what saving menu alone writes.
+        /// Checks that saving menu after earlier writes just what saving menu alone writes.
         /// </summary>
         public static void AssertSavedAfter(OvenRevision revision, MenuMemento earlier, MenuMemento menu)
         {
-            string file = ScratchFile("menu.bin");
-            OpenSaveFileTransfer save = (OpenSaveFileTransfer)OvenDataTransferMethod.getInstance(OvenDataTransferMethod.Method.OpenSave);
-            save.FileSpecification = new FileInfo(file);
-            OvenDataInterface saved = OvenDataInterfaceFactory.getOvenDataInterface(revision, save, false);
-            saved.Export(earlier);
-            saved.Export(menu);
-            Assert.Equal(File.ReadAllBytes(Export(revision, menu, false)), File.ReadAllBytes(file));
+            Assert.Equal(File.ReadAllBytes(Export(revision, menu, false)), File.ReadAllBytes(Export(revision, menu, false, earlier)));
         }
 
         /// <summary>
