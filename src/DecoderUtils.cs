@@ -110,9 +110,9 @@ namespace ChefCommPlus.Device
             // Recipes are 16 bytes apart. The first byte counts 60 each and the second is added,
             // so 1 and 30 give 90.
             int offset = recipesOffset + (recipeCnt * 16);
-            int hours = ByteUtils.getIntFromByte(smartCardArray[offset++]);
-            int mins = ByteUtils.getIntFromByte(smartCardArray[offset]);
-            int timeval = (hours * 60) + mins;
+            int minutes = ByteUtils.getIntFromByte(smartCardArray[offset++]);
+            int seconds = ByteUtils.getIntFromByte(smartCardArray[offset]);
+            int timeval = (minutes * 60) + seconds;
 
             return timeval;
         }

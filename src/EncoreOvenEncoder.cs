@@ -287,18 +287,18 @@ namespace ChefCommPlus.Device
         private byte[] processRecipe(ItemMemento recipe)
         {
             byte[] recipeBytes = new byte[this._recipeEventsSize];
-			RecipeMemento recipeEvents = recipe.Recipe;
+			RecipeMemento recipeMemento = recipe.Recipe;
 
-			// Cook time is stored as hours*100 + minutes, e.g. 95 minutes becomes 135; values over
-			// 65535 are truncated by the UInt16 cast.
-			int totalMinutes = recipeEvents.CookTime;
-			int minutes = totalMinutes % 60;
-            int hours = totalMinutes / 60;
-            int decimalMinutes = hours * 100 + minutes;
-            byte[] cookTime = ByteUtils.getBytesFromShortLittleEndian((UInt16)decimalMinutes);
+			// Cook time is stored as minutes*100 + seconds, e.g. 95 seconds becomes 135; values
+			// over 65535 are truncated by the UInt16 cast.
+			int totalSeconds = recipeMemento.CookTime;
+			int seconds = totalSeconds % 60;
+            int minutes = totalSeconds / 60;
+            int decimalTime = minutes * 100 + seconds;
+            byte[] cookTime = ByteUtils.getBytesFromShortLittleEndian((UInt16)decimalTime);
             cookTime.CopyTo(recipeBytes, 0);
             
-            IList<EventMemento> eventList = recipeEvents.Events;
+            IList<EventMemento> eventList = recipeMemento.Events;
             int numEvents = 0;
             foreach (EventMemento recipeEvent in eventList)
             {

@@ -298,9 +298,9 @@ namespace ChefCommPlus.Device
             // The cook time is stored as a decimal pair, not as a raw count. For example, 125
             // becomes 2 * 100 + 5 = 205, the inverse of what the decoder's getCookTime computes.
             int cookTime = recipeMem.CookTime;
-            int rem = cookTime % 60;
-            int conv = cookTime / 60;
-            int hmTime = conv * 100 + rem;
+            int seconds = cookTime % 60;
+            int minutes = cookTime / 60;
+            int hmTime = minutes * 100 + seconds;
             byte[] cookTimeArray = ByteUtils.setNBytes(2, hmTime);
             // In the icon layouts the record ends with the 512-byte icon path. The two cook-time
             // bytes then sit just before it instead of at the record's end.

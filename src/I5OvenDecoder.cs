@@ -182,9 +182,9 @@ namespace ChefCommPlus.Device
             temp[1] = this._smartCardArray[offset++];
             temp[0] = this._smartCardArray[offset];
             int x = ByteUtils.getIntFromBytes(temp);
-            int hour = x / 100;
-            int minute = x % 100;
-            int time = (hour * 60) + minute;
+            int minutes = x / 100;
+            int seconds = x % 100;
+            int time = (minutes * 60) + seconds;
             return time;
         }
 

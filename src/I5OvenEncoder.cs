@@ -118,16 +118,16 @@ namespace ChefCommPlus.Device
 
             // Packs seconds as (seconds / 60) * 100 + seconds % 60. For example, 150 s becomes 2 *
             // 100 + 30 = 230.
-            int seconds = recipeMemento.CookTime;
-            int minShifted = (seconds % 60);
-            int hours = (seconds / 60);
-            int intCookTime = hours * 100 + minShifted;
+            int cookTime = recipeMemento.CookTime;
+            int seconds = cookTime % 60;
+            int minutes = cookTime / 60;
+            int intCookTime = minutes * 100 + seconds;
 
-            byte[] cookTime = ByteUtils.setNBytes(2, intCookTime);
+            byte[] cookTimeBytes = ByteUtils.setNBytes(2, intCookTime);
             // The two bytes from setNBytes are stored in reverse order, the same swap the set
             // points use.
-            oneRecipe[32] = cookTime[1];
-            oneRecipe[33] = cookTime[0];
+            oneRecipe[32] = cookTimeBytes[1];
+            oneRecipe[33] = cookTimeBytes[0];
             return oneRecipe;
 		}
 

@@ -172,9 +172,9 @@ namespace ChefCommPlus.Device
                                     RecipeMemento gr = g.Recipe;
 
                                     // write cooking time
-                                    int co2 = gr.CookTime;
-                                    int min = co2 / 60;
-                                    int sec = co2 % 60;
+                                    int cookTime = gr.CookTime;
+                                    int min = cookTime / 60;
+                                    int sec = cookTime % 60;
 
                                     // Cook time is split into minutes and seconds bytes: 125 s
                                     // gives 2 and 5. A byte holds at most 255 minutes.
@@ -340,11 +340,11 @@ namespace ChefCommPlus.Device
 
 
                                 // times
-                                int tmp = imessage[26];
-                                int tmp2 = imessage[27];
-                                r.CookTime = (tmp * 60) + tmp2;
+                                int minutes = imessage[26];
+                                int seconds = imessage[27];
+                                r.CookTime = (minutes * 60) + seconds;
 
-                                System.Console.WriteLine("\tRecipe [" + i.ToString() + "," + j.ToString() + "]" + "\r\n\t\tname: '" + gName + "' \r\n\t\tcookTime: " + tmp.ToString() + ":" + tmp2.ToString());
+                                System.Console.WriteLine("\tRecipe [" + i.ToString() + "," + j.ToString() + "]" + "\r\n\t\tname: '" + gName + "' \r\n\t\tcookTime: " + minutes.ToString() + ":" + seconds.ToString());
                                 
 
 

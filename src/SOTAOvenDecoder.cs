@@ -448,12 +448,12 @@ namespace ChefCommPlus.Device
             int recipeIndex = _recipesOffset + (recipeCnt + 1) * m_recipeEventsSize - m_iconLocationOffset - 2;
             byteArray[1] = _smartCardArray[recipeIndex++];
             byteArray[0] = _smartCardArray[recipeIndex];
-            int in2int = ByteUtils.getIntFromBytes(byteArray);
+            int storedTime = ByteUtils.getIntFromBytes(byteArray);
             // The stored value is minutes*100 + seconds, so 1230 gives 12*60 + 30 = 750 seconds.
-            int min = in2int / 100;
-            int sec = in2int % 100;
-            int base1 = min * 60 + sec;
-            return base1;
+            int min = storedTime / 100;
+            int sec = storedTime % 100;
+            int cookTimeInSeconds = min * 60 + sec;
+            return cookTimeInSeconds;
         }
 
         private int getCRC16CheckSum()
