@@ -12,8 +12,6 @@ namespace ChefCommPlus.Device
     {
         private static int MAX_RECIPES = 8;
         private static int MAX_DNK_RECIPES = 16;
-        // Where the group names start: 0x800, or 0x1000 on the double-deck layout.
-        private int _groupsOffset;
         private int _IRSetPointOffset;
         private int _idleIRTempOffset;
 
@@ -31,8 +29,10 @@ namespace ChefCommPlus.Device
             _revisionType = OvenRevision.GetRevisionType(_revision.RevisionID);
             _ovenType = OvenType.TORNADO;
             _recipesOffset = 0;
-            _groupsOffset = 2048;
-            _groupNamesOffset = 2304;
+            // Group names start at 0x800 and recipe names at 0x900, or at 0x1000 and 0x1100 on the
+            // double-deck layout.
+            _groupNamesOffset = 2048;
+            _recipeNamesOffset = 2304;
             _IRSetPointOffset = 4640;
             _idleIRTempOffset = 4896;
             _ovenTempIndexOffset = 4370;
@@ -47,8 +47,8 @@ namespace ChefCommPlus.Device
             else if (_revisionType == OvenRevision.RevisionType.DEKA_ITPS_EC ||
                     _revisionType == OvenRevision.RevisionType.DQHE)
             {    
-                _groupsOffset = 4096;
-                _groupNamesOffset = 4352;
+                _groupNamesOffset = 4096;
+                _recipeNamesOffset = 4352;
                 _ovenTempIndexOffset = 8466;
                 _IRSetPointOffset = 8992;
                 _idleIRTempOffset = 9504;
@@ -70,9 +70,9 @@ namespace ChefCommPlus.Device
             {
                 // The card holds the idle temperature itself, two bytes, as WriteMenuMemento reads
                 // it.
-                int indexedIRIdleTemp = DecoderUtils.getTemperatureValue(_idleIRTempOffset, _smartCardArray);
-                if ((indexedIRIdleTemp < _revision.LowestIdleIRTemperatureEntry().Fahrenheit) ||
-                    (indexedIRIdleTemp > _revision.HighestIdleIRTemperatureEntry().Fahrenheit))
+                int idleIRTemp = DecoderUtils.getTemperatureValue(_idleIRTempOffset, _smartCardArray);
+                if ((idleIRTemp < _revision.LowestIdleIRTemperatureEntry().Fahrenheit) ||
+                    (idleIRTemp > _revision.HighestIdleIRTemperatureEntry().Fahrenheit))
                 {
                     throw new Exception("Unexpected data on card.  Please verify that the card matches the currently selected oven.");
                 }
@@ -117,12 +117,12 @@ namespace ChefCommPlus.Device
                 tempIndex = ByteUtils.getIntFromByte(_smartCardArray[_ovenTempIndexOffset+1]);
                 memento.NewCookTemp(_revision.OvenSet_TemperatureRange[tempIndex]);
 
-                int navgTemp = DecoderUtils.getTemperatureValue(_idleIRTempOffset, _smartCardArray);
-                memento.NewIRIdleTemp(_revision.NearestIRCookTemperatureEntry(Temperature.InFahrenheit(navgTemp)));
+                int idleIRTemp = DecoderUtils.getTemperatureValue(_idleIRTempOffset, _smartCardArray);
+                memento.NewIRIdleTemp(_revision.NearestIRCookTemperatureEntry(Temperature.InFahrenheit(idleIRTemp)));
 
                 // note that the next memory location is _idleIRTempOffset+2, not 2
-                navgTemp = DecoderUtils.getTemperatureValue(_idleIRTempOffset+2, _smartCardArray);
-                memento.NewIRIdleTemp(_revision.NearestIRCookTemperatureEntry(Temperature.InFahrenheit(navgTemp)));
+                idleIRTemp = DecoderUtils.getTemperatureValue(_idleIRTempOffset+2, _smartCardArray);
+                memento.NewIRIdleTemp(_revision.NearestIRCookTemperatureEntry(Temperature.InFahrenheit(idleIRTemp)));
             }
             else
             {
@@ -140,29 +140,29 @@ namespace ChefCommPlus.Device
             // names sizes depending on the old size of the control cart memento buffer to maintain backwards
             // compatibility.
 
-            string[] groupNames = DecoderUtils.getNamesArray(16, _ovenType, _groupsOffset, _smartCardArray);
+            string[] groupNames = DecoderUtils.getNamesArray(16, _ovenType, _groupNamesOffset, _smartCardArray);
 
             string[] recipeNames;
             if ((_revisionType == OvenRevision.RevisionType.DEKA_ITPS_EC) || (_revisionType == OvenRevision.RevisionType.DQHE))
             {
                 // Name count is 16 groups times the per-group recipe count: 256 for the larger
                 // layout and 128 otherwise.
-                recipeNames = DecoderUtils.getNamesArray(256, _ovenType, _groupNamesOffset, _smartCardArray);
+                recipeNames = DecoderUtils.getNamesArray(256, _ovenType, _recipeNamesOffset, _smartCardArray);
             }
             else
             {
-                recipeNames = DecoderUtils.getNamesArray(128, _ovenType, _groupNamesOffset, _smartCardArray);
+                recipeNames = DecoderUtils.getNamesArray(128, _ovenType, _recipeNamesOffset, _smartCardArray);
             }
 
             int processedGroups = 0;
 
-            foreach (string c  in groupNames)
+            foreach (string groupName in groupNames)
             {
                 ItemMemento groupMemento = new ItemMemento();
-                groupMemento.Name = c;
-                groupMemento.DisplayNames = DecoderUtils.BuildDisplayNameList(c, _revision);
+                groupMemento.Name = groupName;
+                groupMemento.DisplayNames = DecoderUtils.BuildDisplayNameList(groupName, _revision);
 
-                Decode20adRecipe(groupMemento, processedGroups, recipeNames, memento);
+                processRecipes(groupMemento, processedGroups, recipeNames, memento);
 
                 memento.Items.Add(groupMemento);
                 processedGroups++;
@@ -181,28 +181,28 @@ namespace ChefCommPlus.Device
             // ChefCommPlus 7.x Revisions and 5.1 do not match due
             // to address units and card emplacement standardization
 
-            int setPointLSB;
+            int setPointOffset;
 
             if ((_revisionType == OvenRevision.RevisionType.DEKA_ITPS_EC) || (_revisionType == OvenRevision.RevisionType.DQHE))
             {    
                 // Each recipe has a 2-byte set point. Both branches compute the same address.
-                setPointLSB = _IRSetPointOffset + recipeCnt * 2;
+                setPointOffset = _IRSetPointOffset + recipeCnt * 2;
             }
             else
             {
-                setPointLSB = _IRSetPointOffset + recipeCnt * 2;
+                setPointOffset = _IRSetPointOffset + recipeCnt * 2;
             }
 
-            byte[] setPointCnt = new byte[2];
-            setPointCnt[0] = _smartCardArray[setPointLSB++];
-            setPointCnt[1] = _smartCardArray[setPointLSB];
+            byte[] setPointBytes = new byte[2];
+            setPointBytes[0] = _smartCardArray[setPointOffset++];
+            setPointBytes[1] = _smartCardArray[setPointOffset];
 
-            // The two bytes are passed in card order, so the first byte read is treated as the low
-            // byte, as the name setPointLSB says.
-            int setPointIndex = ByteUtils.getIntFromBytes(setPointCnt);
+            // The two bytes are passed in card order, so the first byte read is treated as the high
+            // byte.
+            int setPoint = ByteUtils.getIntFromBytes(setPointBytes);
 
             // Return the IR Set Point
-            return setPointIndex;
+            return setPoint;
 
         }
 
@@ -213,7 +213,7 @@ namespace ChefCommPlus.Device
         /// <param name="grpCnt">which group are we in.</param>
         /// <param name="recipeNames">The recipe name array.</param>
         /// <param name="menu">The menu memento the group belongs to.</param> 
-        private void Decode20adRecipe(ItemMemento grpMemento, int grpCnt, string[] recipeNames, MenuMemento menu)
+        private void processRecipes(ItemMemento grpMemento, int grpCnt, string[] recipeNames, MenuMemento menu)
         {
             int maxRecipes;
 
