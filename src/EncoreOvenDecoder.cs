@@ -282,8 +282,8 @@ namespace ChefCommPlus.Device
 				}
 				previous = localByte;
 			}
-			byte[] dummy = UnicodeEncoding.Convert(Encoding.Unicode, Encoding.ASCII, temp);
-			string iconName = Encoding.Default.GetString(dummy);
+			byte[] asciiBytes = Encoding.Convert(Encoding.Unicode, Encoding.ASCII, temp);
+			string iconName = Encoding.Default.GetString(asciiBytes);
 			iconName = iconName.Trim('\0');
 
 			return iconName;

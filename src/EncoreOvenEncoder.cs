@@ -152,9 +152,9 @@ namespace ChefCommPlus.Device
 
             // The recipe area runs up to the group names offset, so its size follows the
             // capability rather than the static 8192.
-            int RECIPES_ARRAY_SIZE = this._groupNamesOffset;
+            int recipesArraySize = this._groupNamesOffset;
 
-            this._recipesArray = EncoderUtils.InitializeRecipesArray(RECIPES_ARRAY_SIZE, OVEN_TYPE);
+            this._recipesArray = EncoderUtils.InitializeRecipesArray(recipesArraySize, OVEN_TYPE);
             this._groupIconsArray = ByteUtils.populateBuffer(MAX_GROUPS * GROUP_ICONS_AUDIO_SIZE, 0);
             this._groupNamesArray = EncoderUtils.InitializeNamesArray(GROUP_NAMES_ARRAY_SIZE, 0);
             this._recipeNamesArray = EncoderUtils.InitializeNamesArray(RECIPE_NAMES_ARRAY_SIZE, 0);

@@ -181,15 +181,15 @@ namespace ChefCommPlus.Device
             eventMemento.PercentTime = 100;
 
             // Percent power
-            CookModeMemento cooknode = new CookModeMemento();
-            cooknode.Type = "TOPAIR";
-            cooknode.PercentPower = (int)_smartCardArray[offset++];
-            eventMemento.CookModes.Add(cooknode);
+            CookModeMemento topAirCookMode = new CookModeMemento();
+            topAirCookMode.Type = "TOPAIR";
+            topAirCookMode.PercentPower = (int)_smartCardArray[offset++];
+            eventMemento.CookModes.Add(topAirCookMode);
 
-            CookModeMemento bottomnode = new CookModeMemento();
-            bottomnode.Type = "BOTTOMAIR";
-            bottomnode.PercentPower = (int)_smartCardArray[offset];
-            eventMemento.CookModes.Add(bottomnode);
+            CookModeMemento bottomAirCookMode = new CookModeMemento();
+            bottomAirCookMode.Type = "BOTTOMAIR";
+            bottomAirCookMode.PercentPower = (int)_smartCardArray[offset];
+            eventMemento.CookModes.Add(bottomAirCookMode);
             
             return eventMemento;
         }

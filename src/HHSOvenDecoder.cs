@@ -90,28 +90,28 @@ namespace ChefCommPlus.Device
             string modelString = DecoderUtils.getOvenModel(4, _smartCardArray);
             // The version byte tells HHS (3) from HHS_PAN (4). Any other value passes when the
             // model is "Hs".
-            int numByte = (int)_smartCardArray[6];
+            int version = (int)_smartCardArray[6];
 
             if (modelString != "Hs")
             {
                 throw new Exception("Menu header does not match that for HHS or HHS-Pan oven. Please verify that the card matches the currently selected oven.");
             } 
-            else if (modelString == "Hs" && numByte == 3 && _ovenType != OvenType.OvenType_HHS)
+            else if (modelString == "Hs" && version == 3 && _ovenType != OvenType.OvenType_HHS)
             {
                 throw new Exception("Menu header does not match that for HHS oven. Please verify that the card matches the currently selected oven.");
             }
-            else if (modelString == "Hs" && numByte == 4 && _ovenType != OvenType.OvenType_HHSPAN)
+            else if (modelString == "Hs" && version == 4 && _ovenType != OvenType.OvenType_HHSPAN)
             {
                 throw new Exception("Menu header does not match that for HHS-Pan oven. Please verify that the card matches the currently selected oven.");
             }
 
-            int I5_SETPOINT;
+            int setPoint;
             
             // hhs oven has 4 cook temps
             for (int i = 0; i < 4; i++)
             {
-                I5_SETPOINT = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET + 2 * i, _smartCardArray);
-                myMenu.CookTemps.Add(_revision.NearestCookTemperatureEntry(Measures.Temperature.InFahrenheit(I5_SETPOINT)));  
+                setPoint = DecoderUtils.getInverseTemperatureValue(OVEN_SET_POINT_OFFSET + 2 * i, _smartCardArray);
+                myMenu.CookTemps.Add(_revision.NearestCookTemperatureEntry(Measures.Temperature.InFahrenheit(setPoint)));  
           }
             string[] menuNamesArray = DecoderUtils.getNamesArray(NUM_MENUS_PER_FILE, _ovenType, _menuNamesOffset, _smartCardArray);
             string[] groupNamesArray = DecoderUtils.getNamesArray(NUM_GROUPS_PER_FILE, _ovenType, _groupNamesOffset, _smartCardArray);
@@ -155,21 +155,21 @@ namespace ChefCommPlus.Device
 
             // The recipe starts at 32 + index x recipe length. For example, index 5 on HHS gives
             // 32 + 50 = 82.
-            int bytePair = _recipesOffset + (recipeCnt * _recipeLength);
+            int byteOffset = _recipesOffset + (recipeCnt * _recipeLength);
             for (int i = 0; i < NUM_EVENTS; i++)
             {
                 // Each event is two bytes: percent time, then TOPAIR power. Power is always mapped
                 // to TOPAIR.
-                int[] byteArray = new int[NUM_COOK_MODES];
-                for (int j = 0; j < byteArray.Length; j++)
+                int[] timeAndPower = new int[NUM_COOK_MODES];
+                for (int j = 0; j < timeAndPower.Length; j++)
                 {
-                    byteArray[j] = _smartCardArray[bytePair++];
+                    timeAndPower[j] = _smartCardArray[byteOffset++];
                 }
                 EventMemento evt = new EventMemento();
-                evt.PercentTime = byteArray[0];
+                evt.PercentTime = timeAndPower[0];
                 CookModeMemento cmm = new CookModeMemento();
                 cmm.Type = "TOPAIR";
-                cmm.PercentPower = (int)byteArray[1];
+                cmm.PercentPower = (int)timeAndPower[1];
                 evt.CookModes.Add(cmm);
                 myEvents[i] = evt;
             }

@@ -110,7 +110,7 @@ namespace ChefCommPlus.Device
                 byte[] recipeMB = processRecipe(item);
                 var recipeDisplayNames = item.DisplayNames;
                 var cascadedRecipeNames = EncoderUtils.BuildDisplayNameString(recipeDisplayNames, _revision);
-                byte[] recipeNameMB = ByteUtils.setStringToAsciiBytesI5(cascadedRecipeNames, GROUP_NAME_LENGTH, 0x20);
+                byte[] recipeNameMB = ByteUtils.setStringToAsciiBytesI5(cascadedRecipeNames, ITEM_NAME_LENGTH, 0x20);
                 int recCnt = localOffset + recCntLoc;
                 recipeMB.CopyTo(_recipesArray, recCnt * recipeMB.Length);
                 recipeNameMB.CopyTo(_recipeNamesArray, recCnt * recipeNameMB.Length);
@@ -201,13 +201,13 @@ namespace ChefCommPlus.Device
         }
         private void setCRC16CheckSum()
         {
-            CRCTool cRCTool = new CRCTool();
+            CRCTool crcTool = new CRCTool();
             // Init CRC16
-            cRCTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
+            crcTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
 
             // Execute CRC16
             byte[] checkSumArray = buildCheckSumArray();
-            ulong res = cRCTool.crctablefast(checkSumArray);
+            ulong res = crcTool.crctablefast(checkSumArray);
 
             int intRes = (int)res;
 
@@ -220,12 +220,12 @@ namespace ChefCommPlus.Device
         /// </summary>
         private void setCRC16CheckSum(ref byte[] checkSumArray)
         {
-            CRCTool cRCTool = new CRCTool();
+            CRCTool crcTool = new CRCTool();
             // Init CRC16
-            cRCTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
+            crcTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
 
             // Execute CRC16
-            ulong res = cRCTool.crctablefast(checkSumArray);
+            ulong res = crcTool.crctablefast(checkSumArray);
 
             int intRes = (int)res;
 

@@ -380,11 +380,11 @@ namespace ChefCommPlus.Device
 
         private void setCRC16CheckSum(ref byte[] checkSumArray)
         {
-            CRCTool cRCTool = new CRCTool();
-            cRCTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
+            CRCTool crcTool = new CRCTool();
+            crcTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
             // CRC16/XMODEM over every byte before the checksum slot. The result fits in 16 bits,
             // so the int cast loses nothing.
-            ulong ulcrc = cRCTool.crctablefast(checkSumArray);
+            ulong ulcrc = crcTool.crctablefast(checkSumArray);
 
             int crcChecksum = (int)ulcrc;
 

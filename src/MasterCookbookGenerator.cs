@@ -203,14 +203,14 @@ namespace ChefCommPlus.Device
 
             // The cook time must be exactly "minutes:seconds". For example, "2:30" gives 2 min 30
             // s. Seconds above 59 carry over into minutes, so "1:90" gives 2 min 30 s.
-            String[] w = atoms[2].Split(_colonDelimiter);
-            if (w.Length != 2) {
+            String[] cookTimeParts = atoms[2].Split(_colonDelimiter);
+            if (cookTimeParts.Length != 2) {
                 throw new Exception("Invalid cook time value of '" + atoms[2] + "'.  Expecting 00:00 format.");
             }
 
             try {
-                int minutes = Int32.Parse(w[0]);
-                int seconds = Int32.Parse(w[1]);
+                int minutes = Int32.Parse(cookTimeParts[0]);
+                int seconds = Int32.Parse(cookTimeParts[1]);
                 detail.CookTime = new TimeSpan(0, minutes, seconds);
             }
             catch (Exception) {
@@ -348,17 +348,17 @@ namespace ChefCommPlus.Device
             //
             // Determine the cook modes present for this recipe's oven model.
             //
-            Boolean w = false;
-            Boolean a = false;
-            Boolean t = false;
-            Boolean b = false;
+            Boolean wave = false;
+            Boolean air = false;
+            Boolean topAir = false;
+            Boolean bottomAir = false;
             // Only the power columns for modes this oven model has are read. The other columns
             // must still be present but are ignored.
             foreach (OvenCookMode cookMode in recipe.OvenModel.OvenCookModes) {
-                if (cookMode.ID.ToUpper().Equals("WAVE")) w = true;
-                if (cookMode.ID.ToUpper().Equals("AIR")) a = true;
-                if (cookMode.ID.ToUpper().Equals("TOPAIR")) t = true;
-                if (cookMode.ID.ToUpper().Equals("BOTTOMAIR")) b = true;
+                if (cookMode.ID.ToUpper().Equals("WAVE")) wave = true;
+                if (cookMode.ID.ToUpper().Equals("AIR")) air = true;
+                if (cookMode.ID.ToUpper().Equals("TOPAIR")) topAir = true;
+                if (cookMode.ID.ToUpper().Equals("BOTTOMAIR")) bottomAir = true;
             }
 
             int timeTotal = 0;
@@ -386,7 +386,7 @@ namespace ChefCommPlus.Device
                 // Cook Mode percent power values.  Note the order below.
                 OvenCookMode cookMode;
                 RecipeCookMode recipeCookMode;
-                if (w) {
+                if (wave) {
                     cookMode = recipe.OvenModel.LookupOvenCookMode("WAVE");
                     recipeCookMode = recipeEvent.GetRecipeCookMode(cookMode);
                     try {
@@ -398,7 +398,7 @@ namespace ChefCommPlus.Device
                     }
                 }
 
-                if (a) {
+                if (air) {
                     cookMode = recipe.OvenModel.LookupOvenCookMode("AIR");
                     recipeCookMode = recipeEvent.GetRecipeCookMode(cookMode);
                     try {
@@ -412,7 +412,7 @@ namespace ChefCommPlus.Device
 
                 // TOPAIR reads the same column as AIR, index 3. Column 4 is read only for
                 // BOTTOMAIR.
-                if (t) {
+                if (topAir) {
                     cookMode = recipe.OvenModel.LookupOvenCookMode("TOPAIR");
                     recipeCookMode = recipeEvent.GetRecipeCookMode(cookMode);
                     try {
@@ -424,7 +424,7 @@ namespace ChefCommPlus.Device
                     }                
                 }
 
-                if (b) {
+                if (bottomAir) {
                     cookMode = recipe.OvenModel.LookupOvenCookMode("BOTTOMAIR");
                     recipeCookMode = recipeEvent.GetRecipeCookMode(cookMode);
                     try {

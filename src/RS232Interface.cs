@@ -138,17 +138,17 @@ namespace ChefCommPlus.Device
 
                         // 2. write values.                         
                         char[] cookingValue;
-                        int co = 0;
+                        int itemCount = 0;
                         // write items
                         cookingValue = new char[52];
                
                         foreach (ItemMemento row in menu.Items)  // foreach 2  --> Item pads
                         {
                             
-                            co++;
+                            itemCount++;
                             // Item and group IDs are 1-based positions in the menu, not stored
                             // IDs.
-                            cookingValue[0] = (char)(co); // item ID
+                            cookingValue[0] = (char)(itemCount); // item ID
                             // set Item name
                             string name = EncoderUtils.BuildDisplayNameString(row.DisplayNames,_ovenRevision);
                             // Copies exactly 12 characters, so the built display name must be at
@@ -166,13 +166,13 @@ namespace ChefCommPlus.Device
                                 Array.Clear(cookingValue, 28, 24);
 
                                 // set group name
-                                string nameg = EncoderUtils.BuildDisplayNameString(g.DisplayNames, _ovenRevision);
-                                Array.Copy(nameg.ToCharArray(), 0, cookingValue, 14, 12);
+                                string groupName = EncoderUtils.BuildDisplayNameString(g.DisplayNames, _ovenRevision);
+                                Array.Copy(groupName.ToCharArray(), 0, cookingValue, 14, 12);
 
-                                    RecipeMemento gr = g.Recipe;
+                                    RecipeMemento recipe = g.Recipe;
 
                                     // write cooking time
-                                    int cookTime = gr.CookTime;
+                                    int cookTime = recipe.CookTime;
                                     int min = cookTime / 60;
                                     int sec = cookTime % 60;
 
@@ -186,7 +186,7 @@ namespace ChefCommPlus.Device
                                     int pos = 28;
                                     
                                     //////// FOR EACH EVENT //////////
-                                    foreach (EventMemento evt in gr.Events)
+                                    foreach (EventMemento evt in recipe.Events)
                                     {
                                         int percentTime = evt.PercentTime;
                                         int air = 0;
@@ -219,9 +219,9 @@ namespace ChefCommPlus.Device
                                         // IR recipe temperature is addressed by item and group ID,
                                         // followed by the two temperature bytes.
                                         char[] data = new char[4];
-                                        data[0] = (char)(co);
+                                        data[0] = (char)(itemCount);
                                         data[1] = (char)groupCount;
-                                        int fahrenheit = gr.IRCookTemperatureEntry.Fahrenheit;
+                                        int fahrenheit = recipe.IRCookTemperatureEntry.Fahrenheit;
                                         data[2] = (char)((fahrenheit & 0xFF00) >> 8);
                                         data[3] = (char)(fahrenheit & 0x00FF);
                                         queryOven(CMD_SetMenuItemIR, data);

@@ -103,28 +103,28 @@ namespace ChefCommPlus.Device
             _ovenConnectHeader = ByteUtils.populateBufferWithBlanks(OVEN_CONNECT_HEADER_SIZE);
             // 31 bytes, everything but the trailing checksum. Zero-filled so fields that are not
             // set read as 0.
-            byte[] _headerArray = ByteUtils.populateBuffer(OVEN_CONNECT_HEADER_SIZE - 1, 0);
+            byte[] headerArray = ByteUtils.populateBuffer(OVEN_CONNECT_HEADER_SIZE - 1, 0);
             byte[] type = ByteUtils.setStringToAsciiBytesI5("Menu", 4, 32);
-            type.CopyTo(_headerArray, 0);
+            type.CopyTo(headerArray, 0);
             byte[] model = ByteUtils.setStringToAsciiBytesI5(ovenModel(), 2, 32);
-            model.CopyTo(_headerArray, 4);
-            _headerArray[6] = (byte)getVersion();
-            _headerArray[7] = (byte)menuFeature();
+            model.CopyTo(headerArray, 4);
+            headerArray[6] = (byte)getVersion();
+            headerArray[7] = (byte)menuFeature();
             byte[] barray = ByteUtils.getBytesFromIntLittleEndian(menuSize());
-            barray.CopyTo(_headerArray, 8);
+            barray.CopyTo(headerArray, 8);
             barray = ByteUtils.getBytesFromShortLittleEndian(numTemperatures());
-            barray.CopyTo(_headerArray, 12);
+            barray.CopyTo(headerArray, 12);
             barray = ByteUtils.getBytesFromShortLittleEndian(numGroups());
-            barray.CopyTo(_headerArray, 14);
+            barray.CopyTo(headerArray, 14);
             barray = ByteUtils.getBytesFromShortLittleEndian(numItemsPerGroup());
-            barray.CopyTo(_headerArray, 16);
+            barray.CopyTo(headerArray, 16);
             barray = ByteUtils.getBytesFromShortLittleEndian(numQuantitiesPerItem());
-            barray.CopyTo(_headerArray, 18);
+            barray.CopyTo(headerArray, 18);
             for (int i = 0; i < temperatures().Length; i++)
             {
                 byte[] tarray = ByteUtils.getBytesFromShortLittleEndian(temperatures()[i]);
                 int index = 20 + i * 2;
-                tarray.CopyTo(_headerArray, index);
+                tarray.CopyTo(headerArray, index);
             }
             for (int i = 0; i < temperatureOffsets().Length; i++)
             {
@@ -133,17 +133,17 @@ namespace ChefCommPlus.Device
                 // at most five, because a sixth 2-byte value would run past the 31-byte array and
                 // throw.
                 int index = 20 + numTemperatures() * 2 + i * 2;
-                tarray.CopyTo(_headerArray, index);
+                tarray.CopyTo(headerArray, index);
             }
             if (supportsIrPercent())
             {
                 int index = OVEN_CONNECT_HEADER_SIZE - 2;
-                _headerArray[index] = irPercent();
+                headerArray[index] = irPercent();
             }
             // The checksum covers the first 31 bytes and is taken after the IR byte is written.
-            byte checkSum = EncoderUtils.twosComplement(_headerArray);
+            byte checkSum = EncoderUtils.twosComplement(headerArray);
             _ovenConnectHeader = new byte[OVEN_CONNECT_HEADER_SIZE];
-            _headerArray.CopyTo(_ovenConnectHeader, 0);
+            headerArray.CopyTo(_ovenConnectHeader, 0);
             _ovenConnectHeader[OVEN_CONNECT_HEADER_SIZE - 1] = checkSum;
         }
     }

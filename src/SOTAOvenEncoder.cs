@@ -154,11 +154,11 @@ namespace ChefCommPlus.Device
             // the second.
             for (int i = 0; offset < 7; ++i)
             {
-                byte[] samsTempPointBigEnd = ByteUtils.setNBytes(2, ovenTemps[i].Fahrenheit);
-                _ovenSetPointArraySOTA[++offset] = samsTempPointBigEnd[1];
-                _ovenSetPointArraySOTA[++offset] = samsTempPointBigEnd[0];
-                _ovenSetPointArraySOTA[++offset] = samsTempPointBigEnd[1];
-                _ovenSetPointArraySOTA[++offset] = samsTempPointBigEnd[0];
+                byte[] tempBytes = ByteUtils.setNBytes(2, ovenTemps[i].Fahrenheit);
+                _ovenSetPointArraySOTA[++offset] = tempBytes[1];
+                _ovenSetPointArraySOTA[++offset] = tempBytes[0];
+                _ovenSetPointArraySOTA[++offset] = tempBytes[1];
+                _ovenSetPointArraySOTA[++offset] = tempBytes[0];
             }
         }
 
@@ -331,9 +331,9 @@ namespace ChefCommPlus.Device
         //Always the same algorithm, but always a different value and so always a different file
         private void setCRC16CheckSum(ref byte[] checkSumArray)
         {
-            CRCTool _crc16Tooler = new CRCTool();
-            _crc16Tooler.Init(CRCTool.CRCCode.CRC16_XMODEM);
-            ulong crc = _crc16Tooler.crctablefast(checkSumArray);
+            CRCTool crcTool = new CRCTool();
+            crcTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
+            ulong crc = crcTool.crctablefast(checkSumArray);
 
             int crcInt = (int)crc;
             _crc16ChecksumArray = ByteUtils.setNBytes(2, crcInt);
@@ -352,10 +352,10 @@ namespace ChefCommPlus.Device
             _recipeNamesArray.CopyTo(smartCardArray, _recipeNamesOffset);
             if (1 < _feature)
             {
-                byte[] myAppendedZeros = ByteUtils.populateBuffer((128 * 16), 0xFF); //128 icons * 16 recipes
+                byte[] iconPadding = ByteUtils.populateBuffer((128 * 16), 0xFF); //128 icons * 16 recipes
                 // Before the group icons and group names, 2048 bytes are set to 0xFF.
-                myAppendedZeros.CopyTo(smartCardArray, _groupIconsOffset - (128 * 16));
-                myAppendedZeros.CopyTo(smartCardArray, _groupNamesOffset - (128 * 16));
+                iconPadding.CopyTo(smartCardArray, _groupIconsOffset - (128 * 16));
+                iconPadding.CopyTo(smartCardArray, _groupNamesOffset - (128 * 16));
                 _groupIconsArray.CopyTo(smartCardArray, _groupIconsOffset);
             }
             _groupNamesArray.CopyTo(smartCardArray, _groupNamesOffset);
@@ -391,9 +391,9 @@ namespace ChefCommPlus.Device
             _recipeNamesArray.CopyTo(smartCardArray, _recipeNamesOffset + menuOffset);
             if (1 < _feature)
             {
-                byte[] myAppendedZeros = ByteUtils.populateBuffer((128 * 16), 0xFF); //128 icons * 16 recipes
-                myAppendedZeros.CopyTo(smartCardArray, _groupIconsOffset + menuOffset - (128 * 16));
-                myAppendedZeros.CopyTo(smartCardArray, _groupNamesOffset + menuOffset - (128 * 16));
+                byte[] iconPadding = ByteUtils.populateBuffer((128 * 16), 0xFF); //128 icons * 16 recipes
+                iconPadding.CopyTo(smartCardArray, _groupIconsOffset + menuOffset - (128 * 16));
+                iconPadding.CopyTo(smartCardArray, _groupNamesOffset + menuOffset - (128 * 16));
                 _groupIconsArray.CopyTo(smartCardArray, _groupIconsOffset + menuOffset);
             }
             _groupNamesArray.CopyTo(smartCardArray, _groupNamesOffset + menuOffset);

@@ -79,12 +79,12 @@ namespace ChefCommPlus.Device
       _recipeNamesArray = EncoderUtils.InitializeNamesArray(_recipeNamesArray.Length, 32);
       _irSetPointArray = new byte[_irSetPointArray.Length];
       IList<ItemMemento> groups = _menu.Items;
-      int group = 0;
+      int numGroups = 0;
       // The group's position in the menu, not any stored id, decides where its name, recipes and
       // IR set points land.
-      foreach (ItemMemento gp in groups) {
-        processGroup(gp, group);
-        group++;
+      foreach (ItemMemento group in groups) {
+        processGroup(group, numGroups);
+        numGroups++;
       }
       processOvenTempIndex();
       processCardPresentTest();
