@@ -204,7 +204,7 @@ namespace ChefCommPlus.Device
 			List<string> groupIconNames = new List<string>();
 			// Only the Icons and EventMsgsIcons layouts carry a group icon table, with one
 			// 512-byte UTF-16 slot per group.
-			if (_feature > 1)
+			if (_feature > BaseOvenDecoder.EventMsgs)
 			{
 				for (int i = 0; i < NUM_GROUPS; i++)
 				{
@@ -213,7 +213,7 @@ namespace ChefCommPlus.Device
 				}
 			}
 
-			String[] groupNames = DecoderUtils.getNamesArray(16, _ovenType, _groupNamesOffset, _smartCardArray);
+			String[] groupNames = DecoderUtils.getNamesArray(NUM_GROUPS, _ovenType, _groupNamesOffset, _smartCardArray);
 			String[] recipeNames = DecoderUtils.getNamesArray(256, _ovenType, _recipeNamesOffset, _smartCardArray);
 
 			int groupCnt = 0;
@@ -222,7 +222,7 @@ namespace ChefCommPlus.Device
 				ItemMemento eachGroup = new ItemMemento();
 				eachGroup.Name = groupName;
 				eachGroup.DisplayNames = DecoderUtils.BuildDisplayNameList(groupName, _revision);
-				if (_feature > 1)
+				if (_feature > BaseOvenDecoder.EventMsgs)
 				{
 					eachGroup.Icon = groupIconNames[groupCnt];
 				}

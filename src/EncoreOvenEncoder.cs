@@ -261,7 +261,7 @@ namespace ChefCommPlus.Device
 
             // Feature values above 1 are the icon layouts; each group icon path takes a 512-byte
             // slot.
-            if (this._feature > 1)
+            if (this._feature > EventMsgs)
             {
                 if (!String.IsNullOrEmpty(group.Icon))
                 {
@@ -388,7 +388,7 @@ namespace ChefCommPlus.Device
 
             processMenu();
             _recipesArray.CopyTo(payloadArray, RECIPE_OFFSET);
-            if (this._feature > 1)
+            if (this._feature > EventMsgs)
             {
                 // 2048 bytes of 0xFF fill the space just before the icon and group name sections.
                 byte[] iconBuffer = ByteUtils.populateBuffer(2048, 255);

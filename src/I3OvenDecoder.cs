@@ -282,7 +282,7 @@ namespace ChefCommPlus.Device
 
             // Group icon paths exist only for the two icon layouts, one 512-byte UTF-16 slot a
             // group. Their list is indexed by group order and is used only for non-NUKE cards.
-            if (1 < _feature)
+            if (EventMsgs < _feature)
             {
                 for (int i = 0; i < NUM_GROUPS_PER_FILE; i++)
                 {
@@ -300,7 +300,7 @@ namespace ChefCommPlus.Device
 
 				if (OvenRevision.RevisionType.NUKE != OvenRevision.GetRevisionType(_revision.RevisionID))
 				{
-                    if (1 < _feature)
+                    if (EventMsgs < _feature)
                         group.Icon      = iconList[newGroupCnt];
 
 					processRecipes(group, 0, newGroupCnt, recipeNameList);

@@ -152,7 +152,7 @@ namespace ChefCommPlus.Device
             {
                 // Only the icon layouts, with capability above 1, have a group icon region: 20
                 // groups * 512 = 10240 bytes.
-                if (1 < _feature)
+                if (OvenConnectCompatibleEncoder.EventMsgs < _feature)
                 {
                     _groupIconsArray = ByteUtils.populateBuffer(MAX_GROUPS * GROUP_ICONS_AUDIO_SIZE, 0);
                 }
@@ -245,7 +245,7 @@ namespace ChefCommPlus.Device
             // holds. Group 2 of top group 1 starts at recipe 1 * 10 * 10 + 2 * 10 = 120.
             int recipeOffset = numTopGroups * MAX_GROUPS * MAX_RECIPES_PER_GROUP + numGroups * MAX_RECIPES_PER_GROUP;
             
-            if (1 < _feature && (!string.IsNullOrEmpty(group.Icon)))
+            if (OvenConnectCompatibleEncoder.EventMsgs < _feature && (!string.IsNullOrEmpty(group.Icon)))
             {                
                 writeIconToBuffer(group.Icon, this._groupIconsArray, numGroups * GROUP_ICONS_AUDIO_SIZE);
             }
@@ -419,7 +419,7 @@ namespace ChefCommPlus.Device
             {
                 this._ovenConnectHeader.CopyTo(ocArray, 0);
                 // The card image follows the header at offset 64.
-                fileArray.CopyTo(ocArray, 64);
+                fileArray.CopyTo(ocArray, OVENCONNECTHEADER_ARRAY_SIZE);
             }
             else
             {
@@ -457,7 +457,7 @@ namespace ChefCommPlus.Device
                 // Padding is written after the data and is sized exactly to the gaps between
                 // regions. Changing any offset or size in the constructor maps requires updating
                 // these lengths too.
-                if (0 == _feature)
+                if (OvenConnectCompatibleEncoder.Legacy == _feature)
                 {
                     byte[] recipeOffsetPadding = ByteUtils.populateBuffer(64, 0xFF);
                     recipeOffsetPadding.CopyTo(smartcardArray, _recipeNamesOffset - 64);
@@ -468,12 +468,12 @@ namespace ChefCommPlus.Device
                     byte[] crcPadding = ByteUtils.populateBuffer(102, 0xFF);
                     crcPadding.CopyTo(smartcardArray, CHECKSUM_OFFSET - 102);
                 }
-                else if (1 == _feature)
+                else if (OvenConnectCompatibleEncoder.EventMsgs == _feature)
                 {
                     byte[] crcPadding = ByteUtils.populateBuffer(470, 0xFF);
                     crcPadding.CopyTo(smartcardArray, CHECKSUM_OFFSET - 470);
                 }
-                else if (1 < _feature)
+                else if (OvenConnectCompatibleEncoder.EventMsgs < _feature)
                 {
                     byte[] groupIconsCookTempOffsetPadding = ByteUtils.populateBuffer(2048, 0xFF);
                     groupIconsCookTempOffsetPadding.CopyTo(smartcardArray, _groupIconsOffset - 2048);

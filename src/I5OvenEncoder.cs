@@ -246,7 +246,7 @@ namespace ChefCommPlus.Device
 				// 32830.
 				ovenConnectArray = ByteUtils.populateBuffer((SMARTCARD_ARRAY_SIZE + OVENCONNECTHEADER_ARRAY_SIZE), 1);
 				_ovenConnectHeader.CopyTo(ovenConnectArray, 0);
-				_recipesArray.CopyTo(ovenConnectArray, 64);
+				_recipesArray.CopyTo(ovenConnectArray, OVENCONNECTHEADER_ARRAY_SIZE);
 				_recipeNamesArray.CopyTo(ovenConnectArray, 20544);
 				_groupNamesArray.CopyTo(ovenConnectArray, 28736);
 				_ovenSetPointArrayi5.CopyTo(ovenConnectArray, 32576);
@@ -259,7 +259,7 @@ namespace ChefCommPlus.Device
                 // CRC.
                 ovenConnectArray = ByteUtils.populateBuffer((16384 + OVENCONNECTHEADER_ARRAY_SIZE), 1);
                 _ovenConnectHeader.CopyTo(ovenConnectArray, 0);
-                _recipesArray.CopyTo(ovenConnectArray, 64);
+                _recipesArray.CopyTo(ovenConnectArray, OVENCONNECTHEADER_ARRAY_SIZE);
 				_recipeNamesArray.CopyTo(ovenConnectArray, 6928);
 				_groupNamesArray.CopyTo(ovenConnectArray, 10304);
 				_ovenSetPointArrayi5Multi.CopyTo(ovenConnectArray, 16336);

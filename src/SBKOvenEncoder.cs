@@ -94,7 +94,7 @@ namespace ChefCommPlus.Device
 		{
 
 			// Calculate the number of processed recipes so we can offset our array positions
-			int processedRecipes = numGroups * 8;
+			int processedRecipes = numGroups * MAX_RECIPES;
 
 			// Process the Group Name
 			System.Collections.Generic.List<string> nameElements = group.DisplayNames;

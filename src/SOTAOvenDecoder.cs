@@ -275,7 +275,7 @@ namespace ChefCommPlus.Device
             List<string> iconGroupList = new List<string>();
 
             // load all the group icons
-            if (1 < m_feature)
+            if (EventMsgs < m_feature)
             {
                 for (int j = 0; j < NUM_GROUPS; j++)
                 {
@@ -298,7 +298,7 @@ namespace ChefCommPlus.Device
                 ItemMemento grp = new ItemMemento();
                 grp.Name = name;
                 grp.DisplayNames = DecoderUtils.BuildDisplayNameList(name, _revision);
-                if (1 < m_feature)
+                if (EventMsgs < m_feature)
                 {
                     grp.Icon = iconGroupList[grpCnt];
                 }

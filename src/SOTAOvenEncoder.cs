@@ -197,7 +197,7 @@ namespace ChefCommPlus.Device
             int numBaseRecipes = numGroups * MAX_RECIPES;
 
             // Capabilities above 1 carry group icons; 0 and 1 have no icon area.
-            if (1 < _feature && !string.IsNullOrEmpty(group.Icon))
+            if (OvenConnectCompatibleEncoder.EventMsgs < _feature && !string.IsNullOrEmpty(group.Icon))
             {
                 writeIconToBuffer(group.Icon, _groupIconsArray, numGroups * GROUP_ICONS_AUDIO_SIZE);
             }
@@ -350,7 +350,7 @@ namespace ChefCommPlus.Device
             processMenu();
             _recipesArray.CopyTo(smartCardArray, 0);
             _recipeNamesArray.CopyTo(smartCardArray, _recipeNamesOffset);
-            if (1 < _feature)
+            if (OvenConnectCompatibleEncoder.EventMsgs < _feature)
             {
                 byte[] iconPadding = ByteUtils.populateBuffer((128 * 16), 0xFF); //128 icons * 16 recipes
                 // Before the group icons and group names, 2048 bytes are set to 0xFF.
@@ -385,11 +385,11 @@ namespace ChefCommPlus.Device
 
             // The menu body is shifted by 64 bytes to make room for the header, so every card
             // offset below adds menuOffset.
-            int menuOffset = 64;
+            int menuOffset = OVENCONNECTHEADER_ARRAY_SIZE;
             _ovenConnectHeader.CopyTo(smartCardArray, 0);
             _recipesArray.CopyTo(smartCardArray, menuOffset);
             _recipeNamesArray.CopyTo(smartCardArray, _recipeNamesOffset + menuOffset);
-            if (1 < _feature)
+            if (OvenConnectCompatibleEncoder.EventMsgs < _feature)
             {
                 byte[] iconPadding = ByteUtils.populateBuffer((128 * 16), 0xFF); //128 icons * 16 recipes
                 iconPadding.CopyTo(smartCardArray, _groupIconsOffset + menuOffset - (128 * 16));
