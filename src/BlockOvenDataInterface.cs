@@ -51,8 +51,7 @@ namespace ChefCommPlus.Device
             // use it while decoding.
             if (_driver is FileReadWrite && _decoder is BaseOvenDecoder)
             {
-                long fsize = ((FileReadWrite)_driver).GetFileSize();
-                ((BaseOvenDecoder)_decoder).FileSize = fsize;
+                ((BaseOvenDecoder)_decoder).FileSize = ((FileReadWrite)_driver).GetFileSize();
             }
 
             byte[] bytesRead = _driver.Read();

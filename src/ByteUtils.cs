@@ -11,10 +11,9 @@ namespace ChefCommPlus.Device
         public static byte[] setStringToAsciiBytesI5(string s, int nBytes, byte pad = 32)
         {
             byte[] byteVector = new byte[nBytes];
-            char[] ca = new char[nBytes];
+            char[] ca = s.ToCharArray();
             int cnt = 0;
 
-            ca = s.ToCharArray();
             bool dblBytes = false;
             // Only the first character decides the mode. If it is above 0xFF, every character is
             // written as two bytes, low byte first; otherwise each character is cut to its low
@@ -53,11 +52,10 @@ namespace ChefCommPlus.Device
         public static byte[] setStringToAsciiBytesNGC(string s, int nBytes, byte pad = 32)
         {
             byte[] byteVector = new byte[nBytes];
-            char[] ca = new char[nBytes];
+            char[] ca = s.ToCharArray();
             int cnt = 0;
             char flagChar;
 
-            ca = s.ToCharArray();
             // The layout is always 12 name bytes followed by four 0xFF flag bytes, so nBytes needs
             // to be at least 16. Names are cut to 12 characters, and shorter names are padded.
             if (s.Length > 12)
@@ -95,10 +93,9 @@ namespace ChefCommPlus.Device
         public static byte[] setStringToAsciiBytesSOTA(string s, int nBytes, byte pad = 32)
         {
             byte[] byteVector = new byte[nBytes];
-            char[] ca = new char[nBytes];
+            char[] ca = s.ToCharArray();
             int cnt = 0;
 
-            ca = s.ToCharArray();
             bool dblBytes = false;
             if (s.Length > 0 && ca[0] > 0xff)
             {
@@ -207,11 +204,7 @@ namespace ChefCommPlus.Device
 
         public static byte setOneByte(int val)
         {
-            byte byteValue;
-            int mask = 0xff;
-
-            byteValue = (byte)(val & mask);
-            return byteValue;
+            return (byte)(val & 0xff);
         }
 
         public static byte[] setNBytes(int nBytes, int val)
@@ -326,10 +319,7 @@ namespace ChefCommPlus.Device
 
         public static int getIntFromByte(byte b)
         {
-            int result = 0;
-            int n = 0;
-            result = result + ((b & 0xff) << n);
-            return result;
+            return b & 0xff;
         }
 
         public static byte[] populateBufferWithBlanks(int size)

@@ -39,15 +39,15 @@ namespace ChefCommPlus.Device
 
 			if (ovenType == OvenType.OSCOven)
 			{
-				defaultData = new byte[] { (byte)0x00, (byte)0x00, (byte)1, (byte)100, (byte)10, (byte)0x00, (byte)10, (byte)0x00, (byte)10, (byte)0x00, (byte)10, (byte)1, (byte)0x00, (byte)1, (byte)0xFF, (byte)0xFF };
+				defaultData = new byte[] { 0x00, 0x00, 1, 100, 10, 0x00, 10, 0x00, 10, 0x00, 10, 1, 0x00, 1, 0xFF, 0xFF };
 			}
 			else if (ovenType == OvenType.IROven)
 			{
-				defaultData = new byte[] { (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0x00, (byte)1 };
+				defaultData = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 1, 0x00, 1, 0x00, 1, 0x00, 1, 0x00, 1, 0x00, 1 };
 			}
 			else
 			{
-				defaultData = new byte[] { (byte)0x00, (byte)0x00, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0x00, (byte)1, (byte)0xFF, (byte)0xFF };
+				defaultData = new byte[] { 0x00, 0x00, 0x00, 1, 0x00, 1, 0x00, 1, 0x00, 1, 0x00, 1, 0x00, 1, 0xFF, 0xFF };
 			}
 
 
@@ -198,8 +198,8 @@ namespace ChefCommPlus.Device
 			if (ovType == OvenType.DHOven)
 			{
 				// Minutes then seconds, in the two bytes after the last event.
-				retVal[count * 2] = ByteUtils.setOneByte((int)minutes);
-				retVal[count * 2 + 1] = ByteUtils.setOneByte((int)seconds);
+				retVal[count * 2] = ByteUtils.setOneByte(minutes);
+				retVal[count * 2 + 1] = ByteUtils.setOneByte(seconds);
 			}
 
 			return retVal;
@@ -280,8 +280,7 @@ namespace ChefCommPlus.Device
 
 			for (int i = 0; i < smartCardArray.Length; i++)
 			{
-				byte temp = smartCardArray[i];
-				chkSum += temp;
+				chkSum += smartCardArray[i];
 			}
 
 			// Returns the two's complement of the 8-bit sum, so the sum of the bytes plus this

@@ -63,7 +63,7 @@ namespace ChefCommPlus.Device
 		public EncoreOvenDecoder(OvenRevision revision) : base()
 		{
 			_revision = revision;
-			_ovenType = ChefCommPlus.BusinessObjects.OvenType.Encore;
+			_ovenType = OvenType.Encore;
 			_ovenFeatureOffset = 0x07;
 			_recipesOffset = RECIPE_OFFSET;
 			_groupNamesOffset = 0x2020;

@@ -370,9 +370,8 @@ namespace ChefCommPlus.Device
             CRCTool crcTool = new CRCTool();
             crcTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
             ulong checkSum = crcTool.crctablefast(checkSumArray);
-            int crc16 = (int)checkSum;
 
-            this._crc16ChecksumArray = ByteUtils.setNBytes(2, crc16);
+            this._crc16ChecksumArray = ByteUtils.setNBytes(2, (int)checkSum);
         }
 
         protected override byte[] buildMenuArray()

@@ -123,7 +123,7 @@ namespace ChefCommPlus.Device
                     int bytesToRead = Math.Min(this._readBlockSize, (int)totalBytesRemaining - offset);
                     int bytesRead = br.Read(byteBuffer, offset, bytesToRead);
                     offset += bytesRead;
-                    if ((Int64)offset == totalBytesRemaining || bytesRead == 0)
+                    if (offset == totalBytesRemaining || bytesRead == 0)
                     {
                         break;
                     }                    

@@ -91,13 +91,11 @@ namespace ChefCommPlus.Device
             grpMemento.DisplayNames = DecoderUtils.BuildDisplayNameList(Util.HHCConveyorGroupTitle(), _revision);
             menu.Items.Add(grpMemento);
 
-            int nameOffset = 0;
-
 
             for (int recipeCnt = 0; recipeCnt < nRecipes; recipeCnt++)
             {
                 // The name for recipe n starts at 5 + 20*n. Example: recipe 2 starts at byte 45.
-                string[] recipeName = DecoderUtils.getNamesArray(1, _ovenType, (int)(_recipeOffset + _recipeSize * recipeCnt), _smartCardArray);
+                string[] recipeName = DecoderUtils.getNamesArray(1, _ovenType, _recipeOffset + _recipeSize * recipeCnt, _smartCardArray);
 
                 // Let's go to string creation
                 RecipeMemento recipeMemento = new RecipeMemento();
@@ -139,8 +137,6 @@ namespace ChefCommPlus.Device
 
                 itemMemento.Recipe = recipeMemento;
                 grpMemento.Items.Add(itemMemento);
-
-                nameOffset += 20;   // we read 20 bytes at a time
             }
 
             // set the BeltSpeedR and BeltSpeedF to the recipe members
@@ -183,12 +179,12 @@ namespace ChefCommPlus.Device
             // Percent power
             CookModeMemento topAirCookMode = new CookModeMemento();
             topAirCookMode.Type = "TOPAIR";
-            topAirCookMode.PercentPower = (int)_smartCardArray[offset++];
+            topAirCookMode.PercentPower = _smartCardArray[offset++];
             eventMemento.CookModes.Add(topAirCookMode);
 
             CookModeMemento bottomAirCookMode = new CookModeMemento();
             bottomAirCookMode.Type = "BOTTOMAIR";
-            bottomAirCookMode.PercentPower = (int)_smartCardArray[offset];
+            bottomAirCookMode.PercentPower = _smartCardArray[offset];
             eventMemento.CookModes.Add(bottomAirCookMode);
             
             return eventMemento;

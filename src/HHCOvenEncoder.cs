@@ -155,10 +155,9 @@ namespace ChefCommPlus.Device
             for (int i = 0; i < 197; ++i)
                 sum += df2_array[i];
 
-            byte rem = (byte)(sum % 256);
-            // 1-sum-1 is -sum, and its low byte goes into byte 197, so bytes 0 to 197 add up to 0
-            // mod 256. Example: a sum of 0x1234 gives 0xCC.
-            sum = 1-sum-1;
+            // The low byte of -sum goes into byte 197, so bytes 0 to 197 add up to 0 mod 256.
+            // Example: a sum of 0x1234 gives 0xCC.
+            sum = -sum;
 
             df2_array[197] = ByteUtils.setOneByte(sum);
 
@@ -169,10 +168,9 @@ namespace ChefCommPlus.Device
         public static byte[] setStringToAsciiBytesHHC(string s, int nBytes)
         {
             byte[] byteVector = new byte[nBytes];
-            char[] ca = new char[nBytes];
+            char[] ca = s.ToCharArray();
             int cnt = 0;
 
-            ca = s.ToCharArray();
             // When s is longer than nBytes, padCnt is negative and no padding is written.
             int padCnt = nBytes - s.Length;
             for (int i = 0; i < s.Length && cnt < nBytes; i++)

@@ -1,7 +1,6 @@
 using ChefCommPlus.BusinessObjects;
 using ChefCommPlus.Memento;
 using ChefCommPlus.Utilities;
-using Subsembly.SmartCard;
 using System.Collections.Generic;
 
 
@@ -231,9 +230,7 @@ namespace ChefCommPlus.Device
             byte[] checkSumArray = buildCheckSumArray();
             ulong res = crcTool.crctablefast(checkSumArray);
 
-            int intRes = (int)res;
-
-            _crc16ChecksumArray = ByteUtils.setNBytes(2, intRes);
+            _crc16ChecksumArray = ByteUtils.setNBytes(2, (int)res);
         }
         /// <summary>
         /// The CRC covers the image without its last two bytes (32766). The header at 0..15 is left

@@ -40,7 +40,7 @@ namespace ChefCommPlus.Device
         public HHSOvenDecoder(OvenRevision revision)
         {
             _revision = revision;
-            _revisionType = ChefCommPlus.BusinessObjects.OvenRevision.GetRevisionType(_revision.RevisionID);
+            _revisionType = OvenRevision.GetRevisionType(_revision.RevisionID);
             _recipesOffset = 32;
 
             if (_revision.RevisionID == "HHS")
@@ -90,7 +90,7 @@ namespace ChefCommPlus.Device
             string modelString = DecoderUtils.getOvenModel(4, _smartCardArray);
             // The version byte tells HHS (3) from HHS_PAN (4). Any other value passes when the
             // model is "Hs".
-            int version = (int)_smartCardArray[6];
+            int version = _smartCardArray[6];
 
             if (modelString != "Hs")
             {
@@ -169,7 +169,7 @@ namespace ChefCommPlus.Device
                 evt.PercentTime = timeAndPower[0];
                 CookModeMemento cmm = new CookModeMemento();
                 cmm.Type = "TOPAIR";
-                cmm.PercentPower = (int)timeAndPower[1];
+                cmm.PercentPower = timeAndPower[1];
                 evt.CookModes.Add(cmm);
                 myEvents[i] = evt;
             }
@@ -180,8 +180,8 @@ namespace ChefCommPlus.Device
             byte[] cookTimeByteArray = new byte[]{0,0};
 
             int bytePos = (_recipesOffset + (recipeCnt*_recipeLength)) + 8;
-            cookTimeByteArray[1] = (byte)_smartCardArray[bytePos++];
-            cookTimeByteArray[0] = (byte)_smartCardArray[bytePos];
+            cookTimeByteArray[1] = _smartCardArray[bytePos++];
+            cookTimeByteArray[0] = _smartCardArray[bytePos];
             
             int cookTimeInt = ByteUtils.getIntFromBytes(cookTimeByteArray);
 
@@ -198,8 +198,8 @@ namespace ChefCommPlus.Device
             byte[] cookTimeByteArray = new byte[] { 0, 0 };
 
             int bytePos = (_recipesOffset + (recipeCnt * _recipeLength)) + 10;
-            cookTimeByteArray[1] = (byte)_smartCardArray[bytePos++];
-            cookTimeByteArray[0] = (byte)_smartCardArray[bytePos];
+            cookTimeByteArray[1] = _smartCardArray[bytePos++];
+            cookTimeByteArray[0] = _smartCardArray[bytePos];
             
             int cookTimeInt = ByteUtils.getIntFromBytes(cookTimeByteArray);
 
@@ -216,8 +216,8 @@ namespace ChefCommPlus.Device
             byte[] checksumByteArray = new byte[] { 0, 0 };
             int bytePos = CHECKSUM_OFFSET;
             // Reads the CRC in stored order and does not compare it with the card contents here.
-            checksumByteArray[0] = (byte)_smartCardArray[bytePos++];
-            checksumByteArray[1] = (byte)_smartCardArray[bytePos];
+            checksumByteArray[0] = _smartCardArray[bytePos++];
+            checksumByteArray[1] = _smartCardArray[bytePos];
             
             int checkSumInt = ByteUtils.getIntFromBytes(checksumByteArray);
             
@@ -263,7 +263,7 @@ namespace ChefCommPlus.Device
                 grpMemento.Items.Add(recipeMemento);
             }
         }
-        protected override void verifyMenu(ChefCommPlus.Memento.MenuMemento menu)
+        protected override void verifyMenu(MenuMemento menu)
         {
             // Only the first recipe of the first group of the first menu is verified. Empty Items
             // would throw.

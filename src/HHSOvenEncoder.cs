@@ -1,7 +1,6 @@
 using ChefCommPlus.BusinessObjects;
 using ChefCommPlus.Memento;
 using ChefCommPlus.Utilities;
-using Subsembly.SmartCard;
 using System.Collections.Generic;
 
 
@@ -209,9 +208,7 @@ namespace ChefCommPlus.Device
             byte[] checkSumArray = buildCheckSumArray();
             ulong res = crcTool.crctablefast(checkSumArray);
 
-            int intRes = (int)res;
-
-            _crc16ChecksumArray = ByteUtils.setNBytes(2, intRes);
+            _crc16ChecksumArray = ByteUtils.setNBytes(2, (int)res);
 
         }
         /// <summary>
@@ -227,9 +224,7 @@ namespace ChefCommPlus.Device
             // Execute CRC16
             ulong res = crcTool.crctablefast(checkSumArray);
 
-            int intRes = (int)res;
-
-            _crc16ChecksumArray = ByteUtils.setNBytes(2, intRes);
+            _crc16ChecksumArray = ByteUtils.setNBytes(2, (int)res);
 
         }
 

@@ -386,9 +386,7 @@ namespace ChefCommPlus.Device
             // so the int cast loses nothing.
             ulong ulcrc = crcTool.crctablefast(checkSumArray);
 
-            int crcChecksum = (int)ulcrc;
-
-            _crc16ChecksumArray = ByteUtils.setNBytes(2, crcChecksum);
+            _crc16ChecksumArray = ByteUtils.setNBytes(2, (int)ulcrc);
         }
 
         protected override void processOvenConnectHeader(byte ovenConnectMenuCheckSum)

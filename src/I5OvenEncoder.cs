@@ -196,9 +196,7 @@ namespace ChefCommPlus.Device
 				val = buildCheckSumArray_i5Multi();
 
 			ulong crc = myTool.crctablefast(val);
-			int intCrc = (int) crc;
-            byte[] crcBytes = ByteUtils.setNBytes(2, intCrc);
-			_crc16ChecksumArray = crcBytes;
+			_crc16ChecksumArray = ByteUtils.setNBytes(2, (int)crc);
 		}
 
 		private byte[] buildCheckSumArray_i5()
@@ -268,8 +266,7 @@ namespace ChefCommPlus.Device
             }
 			else
 			{
-				String error = "Unknown oven revision: " + _revisionType.ToString();
-				throw new Exception(error);
+				throw new Exception("Unknown oven revision: " + _revisionType.ToString());
 			}
 
 			return ovenConnectArray;

@@ -112,7 +112,6 @@ namespace ChefCommPlus.Device
                     // parser rejects is caught. The parsed cookbook itself is not used.
                     CookbookParser<Cookbook, RecipePair, RecipeEvent> parser = new CookbookParserFull(cookbookProvider);
                     parser.Parse(fs);
-                    Cookbook loadedCookbook = parser.Cookbook;
                 }
                 catch (Exception ex) {
                     addValidationError(ex.Message);
@@ -483,14 +482,12 @@ namespace ChefCommPlus.Device
         }
 
         private String getBase64Image(String url) {
-            String imgString = null;
             using WebClient wc = new WebClient();
 
             // This should throw an exception on any error condition, which
             // is what we wanted anyway.
             byte[] b = wc.DownloadData(url);
-            imgString = Convert.ToBase64String(b);
-            return imgString;
+            return Convert.ToBase64String(b);
         }
     }
 }

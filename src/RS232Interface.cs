@@ -543,7 +543,6 @@ namespace ChefCommPlus.Device
                 while (pos < length)
                 {
                     int c = _comPort.ReadByte();
-                    char ch = (char)c;
                     data[pos] = (byte)c;
                     pos++;
 
@@ -596,7 +595,6 @@ namespace ChefCommPlus.Device
             for (int i = 0; i < chars.Length; i++)
             {
                 int c = chars[i];
-                byte cc = (byte)c;
                 for (int j = 7; j >= 0; j--)
                 {
                     bool crch = (crc & 0x8000) == 0x8000;

@@ -5,8 +5,6 @@ using ChefCommPlus.Memento;
 using ChefCommPlus.BusinessObjects;
 using ChefCommPlus.Measures;
 using ChefCommPlus.Utilities;
-using System.Resources;
-using ChefCommPlus.Device;
 
 namespace ChefCommPlus.Device
 {
@@ -317,7 +315,7 @@ namespace ChefCommPlus.Device
                 m_resetMaxTemp = false;
             }
 
-            return (menu);
+            return menu;
         }
 
         private void processRecipes(ItemMemento grpMemento, int grpCnt, string[] recipeNames)

@@ -335,8 +335,7 @@ namespace ChefCommPlus.Device
             crcTool.Init(CRCTool.CRCCode.CRC16_XMODEM);
             ulong crc = crcTool.crctablefast(checkSumArray);
 
-            int crcInt = (int)crc;
-            _crc16ChecksumArray = ByteUtils.setNBytes(2, crcInt);
+            _crc16ChecksumArray = ByteUtils.setNBytes(2, (int)crc);
         }
 
         //We need to override this buildSmartcardArray since it is quite different from a standard oven

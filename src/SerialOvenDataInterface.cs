@@ -37,11 +37,8 @@ namespace ChefCommPlus.Device {
         }
 
         public MenuMemento Import() {
-            MenuMemento ret = null;
             RS232Interface ovenMenu = new RS232Interface(_ovenRevision, _portName);
-
-            ret = ovenMenu.ReadFromOven();
-            return ret;
+            return ovenMenu.ReadFromOven();
         }
     }
 }

@@ -31,7 +31,7 @@ namespace ChefCommPlus.Device
     private byte[] _ovenSetPointandIRSetPointArray = new byte[6];
     private MenuMemento _menu = new MenuMemento();
     private OvenRevision _revision;
-    private ChefCommPlus.BusinessObjects.OvenRevision.RevisionType _revisionType;
+    private OvenRevision.RevisionType _revisionType;
 
     public TornadoOvenEncoder(OvenRevision revision)
     {
@@ -40,13 +40,13 @@ namespace ChefCommPlus.Device
       _groupNamesArray = EncoderUtils.InitializeNamesArray(GROUP_NAMES_ARRAY_SIZE, 32);
       // Double-deck revisions (HCTCDNK, HCSGWDNK) get twice the recipe, name and IR set-point
       // space, since each group holds 16 recipes instead of 8.
-      if ((OvenRevision.GetRevisionType(_revision.RevisionID) == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCTCDNK)
-        || (OvenRevision.GetRevisionType(_revision.RevisionID) == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCSGWDNK))
+      if ((OvenRevision.GetRevisionType(_revision.RevisionID) == OvenRevision.RevisionType.HCTCDNK)
+        || (OvenRevision.GetRevisionType(_revision.RevisionID) == OvenRevision.RevisionType.HCSGWDNK))
       {
         _irSetPointArray = new byte[512];
         _recipesArray = EncoderUtils.InitializeRecipesArray(DNK_RECIPES_ARRAY_SIZE, OVEN_TYPE);
         _recipeNamesArray = EncoderUtils.InitializeNamesArray(DNK_RECIPE_NAMES_ARRAY_SIZE, 32);
-        if (OvenRevision.GetRevisionType(_revision.RevisionID) == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCSGWDNK)
+        if (OvenRevision.GetRevisionType(_revision.RevisionID) == OvenRevision.RevisionType.HCSGWDNK)
         {
           OVEN_TYPE = OvenType.LARGE;
         }
@@ -88,7 +88,7 @@ namespace ChefCommPlus.Device
       }
       processOvenTempIndex();
       processCardPresentTest();
-      if (_revisionType == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCCTH)
+      if (_revisionType == OvenRevision.RevisionType.HCCTH)
          processNGCDualTemps();
       processIdleIRAndCookTemp();
     }
@@ -97,8 +97,8 @@ namespace ChefCommPlus.Device
     {
       int offset;
       byte[] irSetPointPerRecipe;
-      if ((OvenRevision.GetRevisionType(_revision.RevisionID) == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCTCDNK)
-        || (OvenRevision.GetRevisionType(_revision.RevisionID) == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCSGWDNK))
+      if ((OvenRevision.GetRevisionType(_revision.RevisionID) == OvenRevision.RevisionType.HCTCDNK)
+        || (OvenRevision.GetRevisionType(_revision.RevisionID) == OvenRevision.RevisionType.HCSGWDNK))
       {
         // Each group owns a fixed run of recipe slots. For example, double-deck group 2 starts at
         // slot 32, and standard group 2 starts at slot 16.
@@ -132,7 +132,7 @@ namespace ChefCommPlus.Device
         // paired across the two arrays.
         recipeArray.CopyTo(_recipesArray, index * recipeArray.Length);
         recipeNames.CopyTo(_recipeNamesArray, index * recipeNames.Length);
-        int intTemp = ((RecipeMemento)((ItemMemento)recipe).Recipe).IRCookTemperatureEntry.Fahrenheit;
+        int intTemp = recipe.Recipe.IRCookTemperatureEntry.Fahrenheit;
         // An IR cook temperature of 0 is written as 1000 instead.
         if (intTemp == 0)
         {
@@ -205,13 +205,13 @@ namespace ChefCommPlus.Device
       // The menu must be processed first, because the copies below read the arrays it fills.
       processMenu();
       byte[] smartcardArray;
-      if ((OvenRevision.GetRevisionType(_revision.RevisionID) != ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCTCDNK) &&
-        (OvenRevision.GetRevisionType(_revision.RevisionID) != ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCSGWDNK))
+      if ((OvenRevision.GetRevisionType(_revision.RevisionID) != OvenRevision.RevisionType.HCTCDNK) &&
+        (OvenRevision.GetRevisionType(_revision.RevisionID) != OvenRevision.RevisionType.HCSGWDNK))
       {
         // HCCTH uses an 8 KB image and the other single-deck revisions use 16 KB. Both share the
         // same offsets, so the card-present block at 0x1FF0 is the last 16 bytes of the 8 KB
         // image.
-        if (OvenRevision.GetRevisionType(_revision.RevisionID) == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCCTH)
+        if (OvenRevision.GetRevisionType(_revision.RevisionID) == OvenRevision.RevisionType.HCCTH)
         {
           // Bytes not covered by any array read as 1.
           smartcardArray = ByteUtils.populateBuffer(0x2000, 1);
@@ -229,7 +229,7 @@ namespace ChefCommPlus.Device
         _cardPresentArray.CopyTo(smartcardArray, 0x1FF0);
         // Only HCCTH writes the dual-temperature block. It sits at 0x1330, directly after the
         // 16-byte idle block at 0x1320.
-        if (_revisionType == ChefCommPlus.BusinessObjects.OvenRevision.RevisionType.HCCTH)
+        if (_revisionType == OvenRevision.RevisionType.HCCTH)
           _ovenSetPointandIRSetPointArray.CopyTo(smartcardArray, 0x1330);
       }
       else  // NGC Double Deck ovens
