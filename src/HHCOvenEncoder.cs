@@ -67,11 +67,11 @@ namespace ChefCommPlus.Device
         #region Private Methods
         public byte[] buildSmartcardArray()
         {
-            // STEP 1: Populate the array with zeros in all positions
+            // Populate the array with zeros in all positions
             byte[] df2_array = ByteUtils.populateBuffer(16384, 0);
 
             byte[] recipeHeader = this.recipeHeader();
-            // STEP 4: Copy the arrays into the final byte[] in the developer defined way
+            // Copy the header into the final byte[]
             recipeHeader.CopyTo(df2_array, 0);
 
             // Need to get the recipe information now
