@@ -355,17 +355,17 @@ namespace ChefCommPlus.Device
 				// Byte 0 is the duty cycle, byte 1 is the air power and byte 3 is the wave power.
 				// Byte 2 is not read.
 				myEvent.PercentTime = cookModes[0];
-				CookModeMemento mode = new CookModeMemento();
-				mode.Type = "AIR";
-				mode.PercentPower = cookModes[1];
-				myEvent.CookModes.Add(mode);
+				CookModeMemento air = new CookModeMemento();
+				air.Type = "AIR";
+				air.PercentPower = cookModes[1];
+				myEvent.CookModes.Add(air);
 
 				if (_revision.RevisionID != "HHD")
 				{
-					CookModeMemento mode2 = new CookModeMemento();
-					mode2.Type = "WAVE";
-					mode2.PercentPower = cookModes[3];
-					myEvent.CookModes.Add(mode2);
+					CookModeMemento wave = new CookModeMemento();
+					wave.Type = "WAVE";
+					wave.PercentPower = cookModes[3];
+					myEvent.CookModes.Add(wave);
 				}
 
 				if ((_feature == BaseOvenDecoder.EventMsgs) || (BaseOvenDecoder.EventMsgsIcons == _feature))

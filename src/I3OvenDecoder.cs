@@ -353,22 +353,22 @@ namespace ChefCommPlus.Device
 
                 EventMemento oEvent                 = new EventMemento();
                 oEvent.PercentTime                  = cookMode[0];
-                CookModeMemento oCookMode           = new CookModeMemento();
-                oCookMode.Type                      = "TOPAIR";
-                oCookMode.PercentPower              = cookMode[1];
-                oEvent.CookModes.Add(oCookMode);
+                CookModeMemento oTopAir             = new CookModeMemento();
+                oTopAir.Type                        = "TOPAIR";
+                oTopAir.PercentPower                = cookMode[1];
+                oEvent.CookModes.Add(oTopAir);
                 // HHD events keep only the top-air power. The bottom-air and wave bytes are still
                 // read, so the offsets stay aligned.
                 if (_revision.RevisionID != "HHD")
                 {
-                    CookModeMemento oCookMode3      = new CookModeMemento();
-                    oCookMode3.Type                 = "BOTTOMAIR";
-                    oCookMode3.PercentPower         = cookMode[2];
-                    oEvent.CookModes.Add(oCookMode3);
-                    CookModeMemento oCookMode4      = new CookModeMemento();
-                    oCookMode4.Type                 = "WAVE";
-                    oCookMode4.PercentPower         = cookMode[3];
-                    oEvent.CookModes.Add(oCookMode4);
+                    CookModeMemento oBottomAir      = new CookModeMemento();
+                    oBottomAir.Type                 = "BOTTOMAIR";
+                    oBottomAir.PercentPower         = cookMode[2];
+                    oEvent.CookModes.Add(oBottomAir);
+                    CookModeMemento oWave           = new CookModeMemento();
+                    oWave.Type                      = "WAVE";
+                    oWave.PercentPower              = cookMode[3];
+                    oEvent.CookModes.Add(oWave);
                 }
 
                 if ( EventMsgs == _feature || EventMsgsIcons == _feature )

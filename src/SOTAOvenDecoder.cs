@@ -403,11 +403,11 @@ namespace ChefCommPlus.Device
                     evMemento.CookModes.Add(botAir);
                 }
 
-                CookModeMemento cookMode2 = new CookModeMemento();
-                cookMode2.Type = "WAVE";
-                cookMode2.PercentPower = cookModeArray[3];
+                CookModeMemento wave = new CookModeMemento();
+                wave.Type = "WAVE";
+                wave.PercentPower = cookModeArray[3];
 
-                evMemento.CookModes.Add(cookMode2);
+                evMemento.CookModes.Add(wave);
 
                 if (EventMsgs == m_feature || EventMsgsIcons == m_feature)
                 {
