@@ -69,9 +69,8 @@ namespace ChefCommPlus.Device
         {
             byte[] data = base.Read();
             // A file passes if it is exactly the model size or a multiple of 32K. For example,
-            // 16384 passes, 32768 passes, and 20000 fails. Because `&` is not short-circuit, both
-            // tests always run.
-            if (!_largeNames && data.Length != _dataSetSize & data.Length % (32 * 1024) != 0)
+            // 16384 passes, 32768 passes, and 20000 fails.
+            if (!_largeNames && data.Length != _dataSetSize && data.Length % (32 * 1024) != 0)
                 throw new Exception("Expected " + _dataSetSize + " bytes for this oven.  Input file contains " + data.Length + " bytes.");
             return data;
         }
